@@ -74,7 +74,7 @@ public class AIOutliner : MonoBehaviour
 
     protected void Update()
     {
-        if (Application.isEditor && Globals.mode == MapMode.Edit && Input.GetKeyDown(KeyCode.F1))
+        if (Application.isEditor && Globals.mode == GameMode.Edit && Input.GetKeyDown(KeyCode.F1))
         {
             for (int i = 0; i < waypoint.Count; i++)
             {

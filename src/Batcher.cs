@@ -3,6 +3,7 @@ using UnityEngine;
 
 public class Batcher : MonoBehaviour
 {
+    public enum GameMode { FFA, Teams }
     public static Batcher me;
     private GameObject root;
     private List<GameObject> inBatch = new List<GameObject>();

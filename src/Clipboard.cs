@@ -80,12 +80,12 @@ public class Clipboard : MonoBehaviour
                 // then Init registers the clone in Block.list.
                 Vector3 min = MapEditor.Rounden(newtf.position - newtf.localScale * 0.5f);
                 Vector3 max = MapEditor.Rounden(newtf.position + newtf.localScale * 0.5f);
-                EditHistory.StepAddAction(EditHistory.EditAction.ActionType.Block, min, max);
+                EditHistory.StepAddAction(EditHistory.EditAction.ActionType.AddCube, min, max);
                 go.GetComponent<Block>().Init();
             }
             else if (go.GetComponent<MapObject>())
             {
-                EditHistory.StepAddAction(EditHistory.EditAction.ActionType.Object, newtf.position, EditMode.getObjectInd(go.name));
+                EditHistory.StepAddAction(EditHistory.EditAction.ActionType.AddObj, newtf.position, EditMode.getObjectInd(go.name));
             }
         }
         EditHistory.EndStep();

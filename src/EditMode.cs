@@ -91,7 +91,7 @@ public class EditMode : MonoBehaviour {
 				p1 = t1.position - t1.localScale * 0.5f;
 				p2 = t1.position + t1.localScale * 0.5f;
 				if (t1.localScale.x <= 0 || t1.localScale.y <= 0 || t1.localScale.z <= 0) {
-					EditHistory.StepAddAction(EditHistory.EditAction.ActionType.RemoveBlock, p1, p2);
+					EditHistory.StepAddAction(EditHistory.EditAction.ActionType.DelCube, p1, p2);
 					Destroy(t1.gameObject);
 					Block.list.Remove(a);
 					done = false;
@@ -103,7 +103,7 @@ public class EditMode : MonoBehaviour {
 					p1b = t2.position - t2.localScale * 0.5f;
 					p2b = t2.position + t2.localScale * 0.5f;
 					if (p1.x >= p1b.x && p2.x <= p2b.x && p1.y >= p1b.y && p2.y <= p2b.y && p1.z >= p1b.z && p2.z <= p2b.z) {
-						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.RemoveBlock, p1, p2);
+						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.DelCube, p1, p2);
 						Destroy(t1.gameObject);
 						Block.list.Remove(a);
 						done = false;
@@ -121,11 +121,11 @@ public class EditMode : MonoBehaviour {
 					if (x>1 && y>1 && Mathf.Abs(t1.position.z - t2.position.z) <= 0.5f * (t1.localScale.z + t2.localScale.z)) {
 						Vector3 o1 = Vector3.Min(p1, p1b);
 						Vector3 o2 = Vector3.Max(p2, p2b);
-						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ResizeBlockBefore, p1, p2);
-						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ResizeBlockAfter, o1, o2);
+						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ChooseCube, p1, p2);
+						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ModCube, o1, o2);
 						t1.position = (o1 + o2) * 0.5f;
 						a.resize(o2 - o1);
-						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.RemoveBlock, p1b, p2b);
+						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.DelCube, p1b, p2b);
 						Destroy(t2.gameObject);
 						Block.list.Remove(b);
 						done = false;
@@ -134,11 +134,11 @@ public class EditMode : MonoBehaviour {
 					if (y>1 && z>1 && Mathf.Abs(t1.position.x - t2.position.x) <= 0.5f * (t1.localScale.x + t2.localScale.x)) {
 						Vector3 o1 = Vector3.Min(p1, p1b);
 						Vector3 o2 = Vector3.Max(p2, p2b);
-						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ResizeBlockBefore, p1, p2);
-						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ResizeBlockAfter, o1, o2);
+						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ChooseCube, p1, p2);
+						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ModCube, o1, o2);
 						t1.position = (o1 + o2) * 0.5f;
 						a.resize(o2 - o1);
-						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.RemoveBlock, p1b, p2b);
+						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.DelCube, p1b, p2b);
 						Destroy(t2.gameObject);
 						Block.list.Remove(b);
 						done = false;
@@ -147,11 +147,11 @@ public class EditMode : MonoBehaviour {
 					if (x>1 && z>1 && Mathf.Abs(t1.position.y - t2.position.y) <= 0.5f * (t1.localScale.y + t2.localScale.y)) {
 						Vector3 o1 = Vector3.Min(p1, p1b);
 						Vector3 o2 = Vector3.Max(p2, p2b);
-						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ResizeBlockBefore, p1, p2);
-						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ResizeBlockAfter, o1, o2);
+						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ChooseCube, p1, p2);
+						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ModCube, o1, o2);
 						t1.position = (o1 + o2) * 0.5f;
 						a.resize(o2 - o1);
-						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.RemoveBlock, p1b, p2b);
+						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.DelCube, p1b, p2b);
 						Destroy(t2.gameObject);
 						Block.list.Remove(b);
 						done = false;

@@ -927,11 +927,11 @@ public class MapEditor : MonoBehaviour {
 				if(canMakeObject) {
 					EditHistory.StartStep("Add " + emode.objectPrefab.name);
 
-					EditHistory.StepAddAction(EditHistory.EditAction.ActionType.Spawn, pointer.position, EditMode.getObjectInd(emode.objectPrefab.name));
+					EditHistory.StepAddAction(EditHistory.EditAction.ActionType.AddObj, pointer.position, EditMode.getObjectInd(emode.objectPrefab.name));
 					// delete objects that will be overridden
 					foreach(MapObject m in MapObject.list) {
 						if(m.transform.position == pointer.position) {
-							EditHistory.StepAddAction(EditHistory.EditAction.ActionType.SpawnDel, pointer.position, EditMode.getObjectInd(m.gameObject.name));
+							EditHistory.StepAddAction(EditHistory.EditAction.ActionType.DelObj, pointer.position, EditMode.getObjectInd(m.gameObject.name));
 							Destroy(m.gameObject);
 						}
 					}
@@ -1055,7 +1055,7 @@ public class MapEditor : MonoBehaviour {
 		// case where it's a plane/line or a point/nothing
 		if(spawnDiff.x == 0f || spawnDiff.y == 0f || spawnDiff.z == 0f) {
 			EditHistory.StartStep("Deselect");
-			EditHistory.StepAddAction(EditHistory.EditAction.ActionType.Box, p1, p2);
+			EditHistory.StepAddAction(EditHistory.EditAction.ActionType.SetSel, p1, p2);
 			EditHistory.EndStep();
 
 			haveSel = false;
@@ -1066,7 +1066,7 @@ public class MapEditor : MonoBehaviour {
 		}
 
 		EditHistory.StartStep("Select");
-		EditHistory.StepAddAction(EditHistory.EditAction.ActionType.Box, p1, p2);
+		EditHistory.StepAddAction(EditHistory.EditAction.ActionType.SetSel, p1, p2);
 		EditHistory.EndStep();
 
 		haveSel = true;
@@ -1091,11 +1091,11 @@ public class MapEditor : MonoBehaviour {
 
 		foreach(MapObject m in MapObject.list) {
 			if(BoxContains(sp1, sp2, m.transform.position)) {
-				EditHistory.StepAddAction(EditHistory.EditAction.ActionType.SpawnDel, m.transform.position, EditMode.getObjectInd(m.gameObject.name));
+				EditHistory.StepAddAction(EditHistory.EditAction.ActionType.DelObj, m.transform.position, EditMode.getObjectInd(m.gameObject.name));
 				Destroy(m.gameObject);
 			}
 		}
-		EditHistory.StepAddAction(EditHistory.EditAction.ActionType.NewBlock, sp1, sp2);
+		EditHistory.StepAddAction(EditHistory.EditAction.ActionType.AddCube, sp1, sp2);
 
 		GameObject nc = Instantiate(blockPrefab, (sp1 + sp2) * 0.5f, Quaternion.identity) as GameObject;
 		nc.transform.localScale = spawnDiff;
@@ -1131,12 +1131,12 @@ public class MapEditor : MonoBehaviour {
 					}
 
 					if(action >= 0 && action < 2) {
-						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.SpawnDel, m.transform.position, EditMode.getObjectInd(m.gameObject.name));
+						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.DelObj, m.transform.position, EditMode.getObjectInd(m.gameObject.name));
 						Destroy(m.gameObject);
 					}
 					
 					if(action >= 3 && action <= 5) {
-						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ObjectMod, m.transform.position, EditMode.getObjectInd(m.gameObject.name));
+						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ChooseObj, m.transform.position, EditMode.getObjectInd(m.gameObject.name));
 						Clipboard.added.Add(m.transform);
 
 						Vector3 pos = m.transform.position;
@@ -1151,11 +1151,11 @@ public class MapEditor : MonoBehaviour {
 						}
 						m.transform.position = pos;
 
-						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ObjectModNew, m.transform.position, EditMode.getObjectInd(m.gameObject.name));
+						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ModObj, m.transform.position, EditMode.getObjectInd(m.gameObject.name));
 					}
 
 					if(action > 5) {
-						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ObjectMod, m.transform.position, EditMode.getObjectInd(m.gameObject.name));
+						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ChooseObj, m.transform.position, EditMode.getObjectInd(m.gameObject.name));
 
 						Quaternion rot = Quaternion.Euler(90f,0f,0f);
 						if(action == 6) 		rot = Quaternion.Euler(90f,0f,0f);
@@ -1167,7 +1167,7 @@ public class MapEditor : MonoBehaviour {
 
 						m.transform.position = reference + rot*(m.transform.position - reference);
 
-						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ObjectModNew, m.transform.position, EditMode.getObjectInd(m.gameObject.name));
+						EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ModObj, m.transform.position, EditMode.getObjectInd(m.gameObject.name));
 					} 
 				}
 			}
@@ -1203,12 +1203,12 @@ public class MapEditor : MonoBehaviour {
 								Clipboard.Add(t);
 							}
 							if(action >= 0 && action < 2) {
-								EditHistory.StepAddAction(EditHistory.EditAction.ActionType.OldBlock, b1, b2);
+								EditHistory.StepAddAction(EditHistory.EditAction.ActionType.DelCube, b1, b2);
 								Destroy(t.gameObject);
 								Block.list.Remove(b);
 							}
 							if(action >= 3 && action <= 5) {
-								EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ModBlockOld, b1, b2);
+								EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ChooseCube, b1, b2);
 								Clipboard.added.Add(b.transform);
 
 								Vector3 pos = t.position;
@@ -1225,7 +1225,7 @@ public class MapEditor : MonoBehaviour {
 
 								b1 = t.position - t.localScale * 0.5f;
 								b2 = t.position + t.localScale * 0.5f;
-								EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ModBlockNew, b1, b2);
+								EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ModCube, b1, b2);
 							}
 							if(action > 5) {
 								rotatedBlocks.Add(b);
@@ -1283,7 +1283,7 @@ public class MapEditor : MonoBehaviour {
 			b1 = t.position - t.localScale * 0.5f;
 			b2 = t.position + t.localScale * 0.5f;
 
-			EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ModBlockOld, b1, b2);
+			EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ChooseCube, b1, b2);
 
 			Quaternion rot = Quaternion.Euler(90f,0f,0f);
 			if(action == 6) 		rot = Quaternion.Euler(90f,0f,0f);
@@ -1302,7 +1302,7 @@ public class MapEditor : MonoBehaviour {
 			t.position = (fixedb2 + fixedb1) * 0.5f;
 			b.resize(fixedb2 - fixedb1);
 
-			EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ModBlockNew, fixedb1, fixedb2);
+			EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ModCube, fixedb1, fixedb2);
 		}
 	}
 
@@ -1332,7 +1332,7 @@ public class MapEditor : MonoBehaviour {
 		if(xyz == 1) if(p1.y >= at || p2.y <= at) { Debug.Log("cut Y coordinate error"); return;}
 		if(xyz == 2) if(p1.z >= at || p2.z <= at) { Debug.Log("cut Z coordinate error"); return;}
 
-		EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ModBlockOld, p1, p2);
+		EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ChooseCube, p1, p2);
 
 		Vector3 newp2 = p2;
 		if(xyz == 0) {
@@ -1347,7 +1347,7 @@ public class MapEditor : MonoBehaviour {
 		t.position = (p1 + newp2) * 0.5f;
 		b.resize(newp2 - p1);
 
-		EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ModBlockNew, p1, newp2);
+		EditHistory.StepAddAction(EditHistory.EditAction.ActionType.ModCube, p1, newp2);
 
 		Vector3 newp1 = p1;
 		if(xyz == 0) {
@@ -1363,7 +1363,7 @@ public class MapEditor : MonoBehaviour {
 		nc.transform.localScale = p2 - newp1;
 		nc.GetComponent<Block>().Init(false);
 
-		EditHistory.StepAddAction(EditHistory.EditAction.ActionType.NewBlock, newp1, p2);
+		EditHistory.StepAddAction(EditHistory.EditAction.ActionType.AddCube, newp1, p2);
 	}
 
 /// Functions for GUI buttons

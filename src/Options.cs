@@ -16,7 +16,7 @@ public class Options : MonoBehaviour
 	public MenuCheckbox o_shadows;
 	public MenuCheckbox o_vsync;
 	public MenuCheckbox o_aa;
-	public Dropdown o_shells;
+	public UnityEngine.UI.Dropdown o_shells;
 	public MenuCheckbox o_colorblind;
 	public Slider o_vol;
 	public MenuCheckbox o_music;

@@ -15,7 +15,7 @@ public class SoundControl : MonoBehaviour {
 			Destroy(gameObject);
 		}
 	}
-	public static void ListenAs2d (AudioSource src, float maxVol) {
+	public static void ListenAs2d (AudioSource src, float maxVol = 1f) {
 		if (!Globals.is2D) {return;}
 
 		src.spatialBlend = 0;
