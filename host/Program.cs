@@ -36,9 +36,11 @@ public static class Program {
 				MapRepo.urlMapDir = url + "uploads/";
 				MapPublish.urlPublish = url + "mapupload.php";
 			} else if (args[i] == "--seed") UnityEngine.Random.InitState(int.Parse(args[++i], inv));
+			else Scenes.commandLineMap = args[i];
 		}
 		Application.persistentDataPath = Path.GetFullPath(data);
 		Directory.CreateDirectory(Application.persistentDataPath);
+		Scenes.Start();
 	}
 
 	// Runs one command; false when it asks to quit.
