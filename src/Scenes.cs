@@ -29,10 +29,11 @@ public static partial class Scenes {
 	static Camera mainCamera;
 
 	// Links between the parts, set by the part that builds each (see its file) and read by the
-	// parts built after it: World, Options, Hud, Editor, EditorFiles, then Menu (title) or Player (play).
+	// parts built after it: World, Soldier, Options, Hud, Editor, EditorFiles, then Menu (title) or Player (play).
 	static readonly List<GameObject> dialogs = new List<GameObject>();	// Globals.dialogs, from every part
 	static Globals globals;				// World
 	static GameObject[] gunPrefabs;		// World: every gun the game has
+	static GameObject soldierPrefab;	// Soldier
 	static Options options;				// Options
 	static JoypadConfig joypadConfig;	// Options
 	static PauseMenu pauseMenu;			// Hud
@@ -64,8 +65,8 @@ public static partial class Scenes {
 	}
 
 	static void BuildLoading() { BeginScene(); BuildLoadingScene(); EndScene(); }
-	static void BuildTitle() { BeginScene(); BuildWorld(); BuildOptions(); BuildHud(); BuildEditor(); BuildEditorFiles(); BuildMenu(); EndScene(); }
-	static void BuildPlay() { BeginScene(); BuildWorld(); BuildOptions(); BuildHud(); BuildEditor(); BuildEditorFiles(); BuildPlayer(); EndScene(); }
+	static void BuildTitle() { BeginScene(); BuildWorld(); BuildSoldier(); BuildOptions(); BuildHud(); BuildEditor(); BuildEditorFiles(); BuildMenu(); EndScene(); }
+	static void BuildPlay() { BeginScene(); BuildWorld(); BuildSoldier(); BuildOptions(); BuildHud(); BuildEditor(); BuildEditorFiles(); BuildPlayer(); EndScene(); }
 
 	static void BeginScene() {
 		var container = new GameObject("Prefabs");
@@ -92,7 +93,7 @@ public static partial class Scenes {
 		dialogs.Clear();
 		if (mapSaveLoad && commandLineMap != null) { mapSaveLoad.loadOnStart = commandLineMap; commandLineMap = null; }
 		globals = null; options = null; joypadConfig = null; pauseMenu = null; playerUI = null;
-		mapEditor = null; mapSaveLoad = null; aiTestDialog = null; gunPrefabs = null;
+		mapEditor = null; mapSaveLoad = null; aiTestDialog = null; gunPrefabs = null; soldierPrefab = null;
 	}
 
 	// ---- helpers for the parts ----
