@@ -171,7 +171,7 @@ public class MainMenu : MonoBehaviour {
 		if(i>=0) pname = pname2d[i];
 		string n = pname.text;
 		if(n.Length>13) n = n.Substring(0, 13);
-		n = Regex.Replace(n, "[^\\w\\_ +\\-.,!@#$%^&*();|\"':/?=]", string.Empty);
+		n = Regex.Replace(n, "[^\\w_ +\\-.,!@#$%^&*();|\"':/?=]", string.Empty);
 		pname.text = n;
 	}
 

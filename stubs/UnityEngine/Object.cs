@@ -268,7 +268,7 @@ namespace UnityEngine {
 				foreach (object e in (IList)v) nl.Add(CopyValue(e, map, ty.GetGenericArguments()[0]));
 				return nl;
 			}
-			if (v is ICloneableEngineValue cv) return cv.CloneValue();
+			if (v is ICloneableEngineValue cv) return cv.CloneValue(map);
 			if (ty.IsClass && ty.IsDefined(typeof(SerializableAttribute), false) && ty.Assembly != typeof(Object).Assembly && ty != typeof(string) && !typeof(Delegate).IsAssignableFrom(ty)) {
 				object n = Activator.CreateInstance(ty, true);
 				foreach (FieldInfo f in ty.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
@@ -288,6 +288,7 @@ namespace UnityEngine {
 		}
 	}
 
-	// Engine values held by reference (events, particle modules) that each copy must own.
-	interface ICloneableEngineValue { object CloneValue(); }
+	// Engine values held by reference (events, play state) that each copy must own; links to
+	// objects inside the copied hierarchy are re-pointed through the map.
+	interface ICloneableEngineValue { object CloneValue(Dictionary<Object, Object> map); }
 }

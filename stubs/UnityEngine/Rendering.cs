@@ -3,6 +3,7 @@
 // and Gizmos. They keep the values set and draw or play nothing; particle systems count what they
 // emit and audio sources report playing for their clip's length.
 using System;
+using System.Collections.Generic;
 using System.Text;
 using UnityEngine.Rendering;
 
@@ -159,7 +160,7 @@ namespace UnityEngine {
 		internal int emitted;
 		internal bool playing;
 		internal float endsAt;
-		public object CloneValue() { return new PlayState(); }
+		public object CloneValue(Dictionary<Object, Object> map) { return new PlayState(); }
 	}
 
 	public sealed class AudioListener : Behaviour {

@@ -19,9 +19,11 @@ namespace UnityEngine.Events {
 		// A snapshot, so listeners that add or remove listeners don't disturb the call in progress.
 		internal Delegate[] Calls() { return calls.ToArray(); }
 
-		object ICloneableEngineValue.CloneValue() {
+		// A listener that is a method of a component inside the copied hierarchy calls the copy's.
+		object ICloneableEngineValue.CloneValue(Dictionary<Object, Object> map) {
 			var copy = (UnityEventBase)Activator.CreateInstance(GetType());
-			copy.calls = new List<Delegate>(calls);
+			foreach (Delegate d in calls)
+				copy.calls.Add(d.Target is Object o && map.TryGetValue(o, out Object to) ? Delegate.CreateDelegate(d.GetType(), to, d.Method) : d);
 			return copy;
 		}
 	}
