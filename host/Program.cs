@@ -98,10 +98,26 @@ public static class Program {
 		return words.ToArray();
 	}
 
+	// As GameObject.Find; a name that no child has may also be the text a child shows (a list item).
 	static GameObject Find(string path) {
 		GameObject go = GameObject.Find(path);
+		string[] parts = path.Split('/');
+		for (int i = parts.Length - 1; go == null && i > 0; i--) {
+			GameObject parent = GameObject.Find(string.Join("/", parts, 0, i));
+			Transform t = parent == null ? null : parent.transform;
+			for (int j = i; t != null && j < parts.Length; j++) t = Child(t, parts[j]);
+			if (t != null) go = t.gameObject;
+		}
 		if (go == null) throw new ArgumentException("no active object at " + path);
 		return go;
+	}
+	static Transform Child(Transform parent, string name) {
+		foreach (Transform c in parent) if (c.gameObject.activeInHierarchy && c.name == name) return c;
+		foreach (Transform c in parent) {
+			Text t = c.GetComponentInChildren<Text>();
+			if (t != null && t.text == name) return c;
+		}
+		return null;
 	}
 	static T Get<T>(string path) {
 		T c = Find(path).GetComponent<T>();
@@ -116,6 +132,9 @@ public static class Program {
 		foreach (GameObject root in Roots())
 			foreach (Text t in root.GetComponentsInChildren<Text>())
 				if (t.enabled && !string.IsNullOrEmpty(t.text)) output.WriteLine(PathOf(t.transform) + ": " + t.text.Replace("\n", " | "));
+		foreach (GameObject root in Roots())
+			foreach (InputField f in root.GetComponentsInChildren<InputField>())
+				output.WriteLine(PathOf(f.transform) + " [field]: " + f.text);
 	}
 
 	// The active objects (under the given one) with world position and scale.

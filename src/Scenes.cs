@@ -38,6 +38,7 @@ public static partial class Scenes {
 	static JoypadConfig joypadConfig;	// Options
 	static PauseMenu pauseMenu;			// Hud
 	static PlayerUI playerUI;			// Hud
+	static GameObject matchHud;			// Hud: the match's canvas, MapEditor.mainCanvas
 	static MapEditor mapEditor;			// Editor
 	static MapSaveLoad mapSaveLoad;		// EditorFiles
 	static AITestDialog aiTestDialog;	// EditorFiles
@@ -92,7 +93,7 @@ public static partial class Scenes {
 		if (globals) globals.dialogs = dialogs.ToArray();
 		dialogs.Clear();
 		if (mapSaveLoad && commandLineMap != null) { mapSaveLoad.loadOnStart = commandLineMap; commandLineMap = null; }
-		globals = null; options = null; joypadConfig = null; pauseMenu = null; playerUI = null;
+		globals = null; options = null; joypadConfig = null; pauseMenu = null; playerUI = null; matchHud = null;
 		mapEditor = null; mapSaveLoad = null; aiTestDialog = null; gunPrefabs = null; soldierPrefab = null;
 	}
 

@@ -12,7 +12,7 @@ public static partial class Scenes {
 		Transform ui = mapEditor && mapEditor.myCanvas ? mapEditor.myCanvas.transform : canvas;
 
 		// map files: open/save dialog with the map list, new map, help, publish
-		MapSaveLoad msl = Obj("MapSaveLoad", null).AddComponent<MapSaveLoad>();
+		MapSaveLoad msl = mapEditor.gameObject.AddComponent<MapSaveLoad>();	// it moves its object, the view centre
 		mapSaveLoad = msl;
 
 		GameObject fd = Dialog("FileDialog", ui, 560, 480, "Open Map", out DialogBox fdBox);

@@ -7,7 +7,6 @@ using UnityEngine.UI;
 public static partial class Scenes {
 	// The match HUD under the canvas (not the pause menu): what the editor hides while editing
 	// (MapEditor.mainCanvas).
-	static GameObject matchHud;
 
 	static void BuildHud() {
 		bool match = Globals.mode >= 0;	// the title scene (mode -1, or -2 at the first start) shows no score

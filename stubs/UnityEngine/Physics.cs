@@ -54,6 +54,7 @@ namespace UnityEngine {
 
 	public abstract class Collider : Component, IEngineComponent {
 		public bool enabled = true;
+		public bool isTrigger;	// hit by rays, passed through by moving bodies
 
 		protected Collider() { Physics.colliders.Add(this); }
 		void IEngineComponent.Removed() { Physics.colliders.Remove(this); }
@@ -149,7 +150,7 @@ namespace UnityEngine {
 			float reach = motion.magnitude + stepOffset + 1f;
 			var boxes = new List<Vector3>();
 			foreach (Collider c in Physics.colliders) {
-				if (!c.Usable || c.transform.IsChildOf(transform)) continue;
+				if (!c.Usable || c.isTrigger || c.transform.IsChildOf(transform)) continue;
 				Shape s = c.WorldShape();
 				if (!s.valid) continue;
 				Physics.Aabb(s, out Vector3 blo, out Vector3 bhi);
@@ -347,7 +348,7 @@ namespace UnityEngine {
 
 			// Contacts kept from the last step while still within reach, so resting makes no new contact.
 			foreach (Collider c in contacts) {
-				if (touched.Contains(c) || !c.Usable) continue;
+				if (touched.Contains(c) || !c.Usable || c.isTrigger) continue;
 				Shape s = c.WorldShape();
 				for (int k = 0; k < centres.Count; k++)
 					if (s.valid && Physics.Distance(s, centres[k] + moved) <= radii[k] + 3 * Skin) { touched.Add(c); break; }
