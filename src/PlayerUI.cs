@@ -160,7 +160,7 @@ public class PlayerUI : MonoBehaviour {
 			}
 		}
 
-		for (int i = 0; Soldier.localPlayer != null && i < Soldier.localPlayerNum; i++) {
+		for (int i = 0; i < Soldier.localPlayerNum; i++) {
 			shouldShowUi = Soldier.localPlayer[i] && !Soldier.localPlayer[i].deadState;
 			if (mpuiParActive[i] != shouldShowUi) {
 				mpuiParent[i].SetActive(shouldShowUi);
