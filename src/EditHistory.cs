@@ -59,6 +59,7 @@ public class EditHistory : MonoBehaviour
 		stepList.Clear();
 		depth = 0;
 		recording = false;
+		currentStepInd = 0;
 	}
 	
 	public static void Clear()

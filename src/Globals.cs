@@ -236,7 +236,7 @@ public class Globals : MonoBehaviour {
 		if (MainMenu.playReady && Soldier.mainPlayer) GetPlayData();
 		bool pressed = Input.GetKeyDown(KeyCode.Escape);
 		if (JoypadConfig.me && JoypadConfig.me.gameObject.activeSelf) {
-			if (pressed) JoypadConfig.me.gameObject.SetActive(false);
+			if (pressed) { JoypadConfig.me.gameObject.SetActive(false); pressed = false; }
 		} else if (!pressed && mode > 0) {
 			for (int j=0;j<Soldier.localPlayerNum;j++) {
 				if (j==0 && MainMenu.playP1controls) continue;

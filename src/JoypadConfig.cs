@@ -258,7 +258,7 @@ public class JoypadConfig : MonoBehaviour {
 
 	public static bool isValidButton(string n){
 		for(int i=1; i<=numGamepads; i++){
-			for(int a=1; a<=maxButton; a++){
+			for(int a=0; a<maxButton; a++){
 				if(n.Equals("joystick "+i+" button "+a)){
 					return true;
 				}

@@ -1229,6 +1229,7 @@ public class MapEditor : MonoBehaviour {
 							}
 							if(action > 5) {
 								rotatedBlocks.Add(b);
+								Clipboard.added.Add(b.transform);
 							}
 							if(action >= 0) {
 								go = false;

@@ -94,7 +94,7 @@ public class MapPublish : MonoBehaviour {
         float timer = 0f;
         bool failed = false;
         while (!www.isDone) {
-            if (cancelled) failed = true;
+            if (cancelled) { failed = true; break; }
             timer += Time.unscaledDeltaTime;
             yield return null;
         }

@@ -279,7 +279,7 @@ public class Options : MonoBehaviour
 							{
 								ti = lastTeams2d[pid];
 								int.TryParse(reader.GetAttribute("value"), out ti);
-								lastTeams2d[pid] = Mathf.Clamp(ti, 0, 1);
+								lastTeams2d[pid] = Mathf.Clamp(ti, 1, 2);
 							}
 							break;
 						case "mapsPath":

@@ -21,6 +21,7 @@ namespace UnityEngine {
 		static readonly HttpClient client = new HttpClient();
 		readonly CancellationTokenSource cancel = new CancellationTokenSource();
 		readonly Task task;
+		readonly int frame = Time.frameCount;
 		byte[] body = new byte[0];
 		string failure;
 
@@ -35,7 +36,9 @@ namespace UnityEngine {
 			});
 		}
 
-		public bool isDone { get { return task.IsCompleted; } }
+		// An answer comes in a later frame, and a frame of the running game lasts real time: polling
+		// waits up to one frame for the answer.
+		public bool isDone { get { return Time.frameCount != frame && task.Wait(TimeSpan.FromSeconds(EngineLoop.FrameTime)); } }
 		public string error { get { return isDone ? failure : null; } }
 		public byte[] bytes { get { return isDone ? body : new byte[0]; } }
 		public string text { get { return System.Text.Encoding.UTF8.GetString(bytes); } }
