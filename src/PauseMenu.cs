@@ -105,6 +105,7 @@ public class PauseMenu : MonoBehaviour
 			} else {
 				if (Globals.mode == 0 && inEditor)
 					MapEditor.me.requestToggleMapedit(0);
+				MapEditor.editing = false;	// also when the map has no spawn point to leave for
 
 				Globals.mode = -1;
 				SceneManager.LoadScene("title");

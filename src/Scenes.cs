@@ -58,6 +58,8 @@ public static partial class Scenes {
 			new[] { "Wheel Alt Up", "=", "+" }, new[] { "Wheel Alt Down", "-" },
 		};
 		foreach (string[] b in buttons) Input.Buttons[b[0]] = b[1..];
+		EngineLoop.ExecutionOrder[typeof(Globals)] = -1;	// a match's players exist before the HUD shows them
+		EngineLoop.ExecutionOrder[typeof(MapEditor)] = -1;	// the editor hides the match's HUD first
 		EngineLoop.Scenes["Loading"] = BuildLoading;
 		EngineLoop.Scenes["title"] = BuildTitle;
 		EngineLoop.Scenes["play"] = BuildPlay;

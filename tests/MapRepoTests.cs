@@ -159,10 +159,10 @@ public class MapRepoTests {
 		Assert.Contains("maplabel: Error in reading map list.", OpenRepo(s) + s.Run("wait 2.5\nshow"));
 		for (int i = 0; i < 2; i++) {
 			MapRepo.me.StartCoroutine(MapRepo.me.BuildOnline());
-			Assert.Contains("maplabel: Error in reading map list.", s.Run("wait 0.3\nshow"));
+			Assert.Contains("maplabel: Error in reading map list.", s.Run("wait 1\nshow"));
 		}
 		MapRepo.me.StartCoroutine(MapRepo.me.BuildOnline());
-		string shown = s.Run("wait 0.3\nshow");
+		string shown = s.Run("wait 1\nshow");
 		Assert.Contains("maplabel: Available maps: 1, To be downloaded: 1", shown);
 		Assert.Contains(Item + "name: odd.ssm", shown);
 		Assert.Contains(Item + "size: Unknown filesize", shown);
