@@ -119,7 +119,7 @@ public class AIOutliner : MonoBehaviour
             {
                 curTarget++;
             }
-            else if (curTarget >= waypoint.Count)
+            else if (curTarget >= waypoint.Count && curWaypoint < waypoint.Count)
             {
                 if (AIPathTester.listActive.Count > 0)
                 {

@@ -379,7 +379,7 @@ public class MapEditor : MonoBehaviour {
 		pan = transform.position;
 		if(mode2d) pan.z = 0f;
 		grid.position = new Vector3(Mathf.Round(pan.x / gridSnap) * gridSnap,
-									Mathf.Floor(pan.y),
+									Mathf.Round(pan.y),
 									Mathf.Round(pan.z / gridSnap) * gridSnap);
 
 		gridSnap = trueSnap;

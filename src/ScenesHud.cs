@@ -148,10 +148,9 @@ public static partial class Scenes {
 			"Paused",
 		};
 		GameObject menu = pm.submenu = UI("menu", t, Hud.centre, Hud.centre, new Vector2(0, 40), new Vector2(200, 140));
-		Button resume = Btn("Resume", menu.transform, "Resume", () => pm.GotButton(0), 0, 45);
+		Btn("Resume", menu.transform, "Resume", () => pm.GotButton(0), 0, 45);
 		Btn("Options", menu.transform, "Options", () => pm.GotButton(2), 0, 0);
 		Btn("Quit", menu.transform, "Quit", () => pm.GotButton(1), 0, -45);
-		go.AddComponent<DialogBox>().initialFocus = resume;
 
 		// One row a local player: configure that player's gamepad.
 		GameObject c2d = pm.controls2d = Panel("controls2d", t, 0, -180, 400, 200);

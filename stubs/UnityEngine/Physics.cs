@@ -199,7 +199,7 @@ namespace UnityEngine {
 					if (j != axis) across = Physics.At(lo, j) < Physics.At(bhi, j) - Eps && Physics.At(hi, j) > Physics.At(blo, j) + Eps;
 				if (!across) continue;
 				float gap = m > 0 ? Physics.At(blo, axis) - Physics.At(hi, axis) : Physics.At(lo, axis) - Physics.At(bhi, axis);
-				if (gap < -Pen) continue;
+				if (gap < -Pen - Eps) continue;
 				float a = Mathf.Max(0, gap - Skin);
 				if (a < allowed) { allowed = a; blocker = i / 2; }
 			}
