@@ -52,9 +52,9 @@ public class MapRepoTests {
 		l.Prefixes.Add(url);
 		l.Start();
 		var q = new Queue<string>(texts);
-		Task.Run(() => {
+		Task.Run(async () => {
 			while (l.IsListening) try {
-				HttpListenerContext c = l.GetContext();
+				HttpListenerContext c = await l.GetContextAsync();
 				byte[] b = Encoding.UTF8.GetBytes(q.Dequeue());
 				c.Response.OutputStream.Write(b);
 				c.Response.Close();
