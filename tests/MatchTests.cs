@@ -314,4 +314,18 @@ public class MatchTests {
 		s.Run("key k\nwait 0.1");
 		Assert.Empty(p.delayedPickup);
 	}
+
+	// J17 in 2D: the soldier aims where the mouse points.
+	[Fact]
+	public void J17MouseAimIn2D() {
+		Session s = Session.Start();
+		string m = "Canvas/MainMenu/Setup2D/";
+		s.Run($"wait 3\nbutton Canvas/MainMenu/Play2D\nwait 0.5\nbutton {m}Maps/ledges.ssm2d\nbutton {m}Players1\ntype {m}Bots 0\nbutton {m}Start\nwait 6\nmouse 640 360\ndown 0\nwait 1\nup 0");
+		Assert.False(Soldier.mainPlayer.deadState);
+		foreach (var (x, y, aim) in new[] { (100, 360, Vector3.left), (1200, 360, Vector3.right), (640, 700, Vector3.up), (640, 20, Vector3.down) }) {
+			s.Run($"mouse {x} {y}\nwait 0.5");
+			Vector3 f = Soldier.mainPlayer.gunholder.transform.forward;
+			Assert.True(Mathf.Abs(f.magnitude - 1) < 0.01f && Vector3.Dot(f, aim) > 0.9f);
+		}
+	}
 }

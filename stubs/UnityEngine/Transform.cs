@@ -56,7 +56,7 @@ namespace UnityEngine {
 		}
 
 		public virtual Vector3 localPosition { get { return localPos; } set { localPos = value; } }
-		public Quaternion localRotation { get { return localRot; } set { localRot = value; } }
+		public Quaternion localRotation { get { return localRot; } set { localRot = Quaternion.Normalized(value); } }	// kept a unit rotation, as Unity does
 		public Vector3 localScale { get { return localScl; } set { localScl = value; } }
 		public Vector3 localEulerAngles { get { return localRot.eulerAngles; } set { localRot = Quaternion.Euler(value); } }
 
@@ -66,7 +66,7 @@ namespace UnityEngine {
 		}
 		public Quaternion rotation {
 			get { return parentTr == null ? localRot : parentTr.rotation * localRot; }
-			set { localRot = parentTr == null ? value : Quaternion.Inverse(parentTr.rotation) * value; }
+			set { localRot = Quaternion.Normalized(parentTr == null ? value : Quaternion.Inverse(parentTr.rotation) * value); }
 		}
 		public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value); } }
 		public Vector3 lossyScale { get { return parentTr == null ? localScl : Vector3.Scale(parentTr.lossyScale, localScl); } }
