@@ -243,7 +243,7 @@ namespace UnityEngine {
 					bool engine = ty.Assembly == typeof(Object).Assembly;
 					foreach (FieldInfo f in ty.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
 						if (!engine && !Serialized(f)) continue;
-						f.SetValue(pair.Value, CopyValue(f.GetValue(src), map, f.FieldType));
+						f.SetValue(pair.Value, CopyValue(f.GetValue(src), map));
 					}
 				}
 			}
@@ -253,26 +253,26 @@ namespace UnityEngine {
 			return f.IsPublic && !f.IsInitOnly && !f.IsLiteral;
 		}
 
-		static object CopyValue(object v, Dictionary<Object, Object> map, Type declared) {
+		static object CopyValue(object v, Dictionary<Object, Object> map) {
 			if (v == null) return null;
 			if (v is Object u) return map.TryGetValue(u, out Object m) ? m : v;
 			Type ty = v.GetType();
 			if (ty.IsArray && ty.GetArrayRank() == 1 && !ty.GetElementType().IsArray) {
 				var arr = (Array)v;
 				var na = Array.CreateInstance(ty.GetElementType(), arr.Length);
-				for (int i = 0; i < arr.Length; i++) na.SetValue(CopyValue(arr.GetValue(i), map, ty.GetElementType()), i);
+				for (int i = 0; i < arr.Length; i++) na.SetValue(CopyValue(arr.GetValue(i), map), i);
 				return na;
 			}
 			if (ty.IsGenericType && ty.GetGenericTypeDefinition() == typeof(List<>)) {
 				var nl = (IList)Activator.CreateInstance(ty);
-				foreach (object e in (IList)v) nl.Add(CopyValue(e, map, ty.GetGenericArguments()[0]));
+				foreach (object e in (IList)v) nl.Add(CopyValue(e, map));
 				return nl;
 			}
 			if (v is ICloneableEngineValue cv) return cv.CloneValue(map);
 			if (ty.IsClass && ty.IsDefined(typeof(SerializableAttribute), false) && ty.Assembly != typeof(Object).Assembly && ty != typeof(string) && !typeof(Delegate).IsAssignableFrom(ty)) {
 				object n = Activator.CreateInstance(ty, true);
 				foreach (FieldInfo f in ty.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-					if (Serialized(f)) f.SetValue(n, CopyValue(f.GetValue(v), map, f.FieldType));
+					if (Serialized(f)) f.SetValue(n, CopyValue(f.GetValue(v), map));
 				return n;
 			}
 			return v;
@@ -282,7 +282,7 @@ namespace UnityEngine {
 			var n = (Object)Activator.CreateInstance(src.GetType(), true);
 			for (Type ty = src.GetType(); ty != typeof(Object); ty = ty.BaseType)
 				foreach (FieldInfo f in ty.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-					f.SetValue(n, CopyValue(f.GetValue(src), new Dictionary<Object, Object>(), f.FieldType));
+					f.SetValue(n, CopyValue(f.GetValue(src), new Dictionary<Object, Object>()));
 			n.name = src.name + "(Clone)";
 			return n;
 		}
