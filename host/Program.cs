@@ -65,9 +65,9 @@ public static class Program {
 			case "down": Input.Press("mouse " + w[1]); break;
 			case "up": Input.Release("mouse " + w[1]); break;
 			case "axis": Input.SetAxis(w[1], Num(w[2])); break;
-			case "button": Get<Button>(w[1]).Press(); break;
-			case "type": Get<InputField>(w[1]).Type(w.Length > 2 ? w[2] : ""); break;
-			case "slide": Get<Slider>(w[1]).value = Num(w[2]); break;
+			case "button": { Button b = Get<Button>(w[1]); EngineLoop.Frame(() => b.Press()); break; }
+			case "type": { InputField f = Get<InputField>(w[1]); EngineLoop.Frame(() => f.Type(w.Length > 2 ? w[2] : "")); break; }
+			case "slide": { Slider s = Get<Slider>(w[1]); EngineLoop.Frame(() => s.value = Num(w[2])); break; }
 			case "show": Show(output); break;
 			case "tree": Tree(output, w.Length > 1 ? Find(w[1]).transform : null); break;
 			case "quit": return false;

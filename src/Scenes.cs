@@ -78,7 +78,7 @@ public static partial class Scenes {
 		GameObject cam = Obj("Main Camera", null, typeof(Camera), typeof(AudioListener));
 		cam.tag = "MainCamera";
 		mainCamera = cam.GetComponent<Camera>();
-		canvas = UI("Canvas", null, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero).transform;
+		canvas = UI("Canvas", null, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero, typeof(Canvas)).transform;
 	}
 
 	// What a scene file holds, the scripts find: a public string is "", a public array or list

@@ -128,6 +128,9 @@ public class MatchMenuTests {
 		shown = s.Run($"button {p}menu/Quit\nwait 2\nshow");
 		Assert.Equal(-1, Globals.mode);
 		Assert.Contains("Canvas/MainMenu/Play3D/Text: Play", shown);
+		Vector3 cam = Camera.main.transform.position;
+		s.Run("wait 1");
+		Assert.NotEqual(cam, Camera.main.transform.position);	// the title runs: quitting the paused match left time going
 		s.Run($"button Canvas/MainMenu/Quit\nwait 0.2\nbutton {p}menu/Quit");
 		Assert.True(EngineLoop.QuitRequested);
 

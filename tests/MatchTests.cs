@@ -178,6 +178,9 @@ public class MatchTests {
 		Soldier p = Soldier.mainPlayer;
 		p.godMode = true;
 		Assert.Contains("Canvas/Match/Clock/time: 00:5", s.Show());
+		Vector3[] corners = new Vector3[4];
+		((RectTransform)PlayerUI.me.panels[0].transform).GetWorldCorners(corners);
+		Assert.All(corners, c => Assert.True(c.x >= 0 && c.x <= Screen.width && c.y >= 0 && c.y <= Screen.height, "the gun panel is on screen"));
 		s.Run("wait 2.2");
 		Place(p, -12, 0.1f, -20, 0);
 		s.Run("wait 0.1");

@@ -109,7 +109,7 @@ namespace UnityEngine {
 		}
 	}
 
-	// The rectangle of a UI element; its world position is in screen pixels, a root fills the screen.
+	// The rectangle of a UI element; its world position is in screen pixels, a root canvas fills the screen.
 	public class RectTransform : Transform {
 		public Vector2 anchorMin = new Vector2(0.5f, 0.5f), anchorMax = new Vector2(0.5f, 0.5f), pivot = new Vector2(0.5f, 0.5f);
 		public Vector2 anchoredPosition, sizeDelta = new Vector2(100, 100);
@@ -123,7 +123,7 @@ namespace UnityEngine {
 
 		Rect ParentRect() {
 			if (parent is RectTransform p) return p.rect;
-			return new Rect(0, 0, Screen.width, Screen.height);
+			return GetComponent<Canvas>() ? new Rect(0, 0, Screen.width, Screen.height) : new Rect();	// as Unity, a parentless element is placed relative to nothing
 		}
 		Vector2 Size() {
 			Rect pr = ParentRect();

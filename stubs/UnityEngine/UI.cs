@@ -1,5 +1,5 @@
 // Stand-in for Unity's UI (UnityEngine.UI: Text, Image, Button, InputField, Slider, Dropdown, Selectable) and its
-// events (UnityEngine.Events: UnityEvent, UnityAction), with Sprite, FontStyle and CanvasGroup: they keep
+// events (UnityEngine.Events: UnityEvent, UnityAction), with Sprite, FontStyle, Canvas and CanvasGroup: they keep
 // their values and call their listeners, and draw nothing. Press, Type and Slider.value are the host's clicks.
 using System;
 using System.Collections.Generic;
@@ -46,6 +46,9 @@ namespace UnityEngine {
 	public class Sprite : Object { }
 
 	public enum FontStyle { Normal = 0, Bold = 1 }
+
+	// A root canvas: its rectangle fills the screen.
+	public sealed class Canvas : Behaviour { }
 
 	public sealed class CanvasGroup : Behaviour {
 		public float alpha = 1f;
