@@ -69,7 +69,7 @@ public static partial class Scenes {
 
 		// AI waypoints: the outliner, its density dialog and its progress dialog
 		AIOutliner ai = Obj("AIOutliner", null).AddComponent<AIOutliner>();
-		ai.waypointPrefab = Model("Waypoint", prefabs);
+		// waypointPrefab stays unset: the markers a build would make are never removed
 		ai.testwaypoint = Model("TestWaypoint", prefabs, typeof(TestWaypoint));
 		GameObject tester = Prefab("AIPathTester", typeof(CharacterController), typeof(AIPathTester));
 		var cc = tester.GetComponent<CharacterController>();

@@ -111,7 +111,8 @@ public static partial class Scenes {
 		ui.mpCamera = new GameObject[Options.maxLocalPlayers];
 		ui.mpCamera[0] = mainCamera.gameObject;
 		for (int i = 1; i < ui.mpCamera.Length; i++) {
-			GameObject cam = Obj("Camera" + (i + 1), split, typeof(Camera));
+			GameObject cam = Obj("Camera" + (i + 1), split, typeof(Camera), typeof(AudioSource));	// as the main camera, for its player
+			cam.AddComponent<CustomCuller>().pid = i;
 			Obj("Decal Camera", cam.transform, typeof(Camera));
 			cam.transform.position = new Vector3(0, 0, -80);
 			cam.SetActive(false);
@@ -149,7 +150,8 @@ public static partial class Scenes {
 		};
 		GameObject menu = pm.submenu = UI("menu", t, Hud.centre, Hud.centre, new Vector2(0, 40), new Vector2(200, 140));
 		Btn("Resume", menu.transform, "Resume", () => pm.GotButton(0), 0, 45);
-		Btn("Options", menu.transform, "Options", () => pm.GotButton(2), 0, 0);
+		Options o = options;
+		Btn("Options", menu.transform, "Options", () => { o.menu = pm.submenu; pm.GotButton(2); }, 0, 0);
 		Btn("Quit", menu.transform, "Quit", () => pm.GotButton(1), 0, -45);
 
 		// One row a local player: configure that player's gamepad.
@@ -164,10 +166,7 @@ public static partial class Scenes {
 			Btn("Configure", row.transform, "Configure", jc ? () => jc.StartConfig(p) : null, 90, 0, 160, 30);
 			pm.pcontrol[i] = row;
 		}
-		if (options) {
-			pm.options = options.gameObject;
-			options.menu = pm.submenu;	// in the title scene the main menu may claim it instead
-		}
+		if (options) pm.options = options.gameObject;
 		if (globals) globals.pausemenu = go;
 		go.SetActive(false);
 	}

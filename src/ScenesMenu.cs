@@ -28,7 +28,8 @@ public static partial class Scenes {
 		Btn("Play3D", t, "Play", () => mm.OpenMenu(0), -520, 120);
 		Btn("Play2D", t, "Play 2D", () => mm.OpenMenu(2), -520, 80);
 		Btn("MapEditor", t, "Map Editor", mm.ChoseMapedit, -520, 40);
-		Btn("Options", t, "Options", () => mm.OpenMenu(1), -520, 0);
+		Options o = options;
+		Btn("Options", t, "Options", () => { o.menu = root; mm.OpenMenu(1); }, -520, 0);	// Options.Close comes back to the menu it was opened from
 		Btn("Quit", t, "Quit", () => mm.OpenMenu(-1), -520, -40);
 
 		// 3D match setup
@@ -113,7 +114,6 @@ public static partial class Scenes {
 		mm.whiteout.enabled = false;
 
 		mm.menu = new[] { p3, options ? options.gameObject : null, p2 };
-		if (options) options.menu = root;	// Close comes back to the menu
 
 		Text tip = Label("Tip", null, "", 0, -320, 1000, 40);
 		tip.gameObject.AddComponent<TipCycler>().menu = root;

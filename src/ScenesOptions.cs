@@ -10,7 +10,7 @@ public static partial class Scenes {
 
 	// Options starts active but scaled to nothing: its OnEnable loads config.xml (and JoypadConfig's
 	// bindings) when the scene starts, its first Update sets the controls, restores the scale and
-	// hides it (todoFirstLoad). The menu (title) or the pause menu (play) sets Options.menu.
+	// hides it (todoFirstLoad). The button that opens it (title menu, pause menu) sets Options.menu.
 	static void BuildOptions() {
 		JoypadConfig jc = joypadConfig = BuildJoypadConfig();
 
@@ -20,14 +20,15 @@ public static partial class Scenes {
 		o.joyconfig = jc;
 		Label("Title", t, "Options", 0, 270, 300);
 
-		o.o_shadows = OptCheck("Shadows", t, "Shadows", o.ToggleSun, -150, 220);
-		o.o_vsync = OptCheck("Vsync", t, "V-Sync", o.ToggleVsync, -150, 180);
-		o.o_aa = OptCheck("AA", t, "Anti-aliasing", o.ToggleAA, -150, 140);
-		o.o_colorblind = OptCheck("ColorBlind", t, "Colour-blind mode", o.ToggleColorBlind, -150, 100);
-		o.o_wpnswitch = OptCheck("SwitchOnPickup", t, "Switch weapon on pickup", o.ToggleSwitchOnPickup, -150, 60, 220);
-		o.o_music = OptCheck("Music", t, "Music", o.ToggleMusic, 150, 220);
-		o.o_voices = OptCheck("Voices", t, "Voices", o.ToggleVoices, 150, 180);
-		o.o_filters = OptCheck("Filters", t, "Sound filters", o.ToggleFilters, 150, 140);
+		// Each box starts as the option it mirrors starts (Options.shadows, ...); the Toggle reads the box.
+		o.o_shadows = OptCheck("Shadows", t, "Shadows", o.ToggleSun, true, -150, 220);
+		o.o_vsync = OptCheck("Vsync", t, "V-Sync", o.ToggleVsync, false, -150, 180);
+		o.o_aa = OptCheck("AA", t, "Anti-aliasing", o.ToggleAA, true, -150, 140);
+		o.o_colorblind = OptCheck("ColorBlind", t, "Colour-blind mode", o.ToggleColorBlind, false, -150, 100);
+		o.o_wpnswitch = OptCheck("SwitchOnPickup", t, "Switch weapon on pickup", o.ToggleSwitchOnPickup, true, -150, 60, 220);
+		o.o_music = OptCheck("Music", t, "Music", o.ToggleMusic, true, 150, 220);
+		o.o_voices = OptCheck("Voices", t, "Voices", o.ToggleVoices, true, 150, 180);
+		o.o_filters = OptCheck("Filters", t, "Sound filters", o.ToggleFilters, true, 150, 140);
 
 		// Bullet shells (Options.shells): a dropdown whose items set its value, its caption showing the choice.
 		string[] shells = { "Off", "Ejector only", "On" }, items = { "Off", "Ejector", "On" };
@@ -102,9 +103,10 @@ public static partial class Scenes {
 	}
 
 	/// <summary>An options checkbox: the listener runs before the box flips (MenuCheckbox adds its own at Awake).</summary>
-	static MenuCheckbox OptCheck(string name, Transform parent, string label, UnityAction onClick, float x, float y, float w = 200) {
+	static MenuCheckbox OptCheck(string name, Transform parent, string label, UnityAction onClick, bool on, float x, float y, float w = 200) {
 		MenuCheckbox c = Btn(name, parent, label, onClick, x, y, w).gameObject.AddComponent<MenuCheckbox>();
 		c.checkedSprite = optCheckedSprite;
+		c.startChecked = on;
 		return c;
 	}
 }

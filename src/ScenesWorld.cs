@@ -12,6 +12,7 @@ public static partial class Scenes {
 	static void BuildWorld() {
 		GameObject sun = Obj("Sun", null, typeof(Light));
 		sun.transform.rotation = Quaternion.Euler(50, -30, 0);
+		sun.GetComponent<Light>().shadows = LightShadows.Soft;	// as Options.shadows starts
 		Obj("Batcher", null, typeof(Batcher));
 
 		// The main camera also plays the player's health pickup sound (Pickup.Action) and shows pickups

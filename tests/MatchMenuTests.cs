@@ -18,12 +18,13 @@ public class MatchMenuTests {
 		return "test" + ext;
 	}
 
-	// A 2D map of the test's own: a floor, a blue spawn point on the left and a red one on the right.
+	// A 2D map of the test's own: a floor, a blue spawn point on the left with a health pack to its right,
+// and a red spawn point on the right.
 	static string Duel2D(Session s) {
 		using (var w = new BinaryWriter(File.Create(Path.Combine(s.folder, "maps", "duel.ssm2d")))) {
 			w.Write("SSV103"); w.Write(0); w.Write(0);
 			w.Write(1); foreach (int v in new[] { -60, -4, -8, 60, 0, 8 }) w.Write(v);
-			w.Write(2); foreach (int v in new[] { -20, 5, 0, 1, 20, 5, 0, 2 }) w.Write(v);
+			w.Write(3); foreach (int v in new[] { -20, 5, 0, 1, 20, 5, 0, 2, -16, 1, 0, 3 }) w.Write(v);
 			w.Write((byte)0);
 		}
 		return "duel.ssm2d";
@@ -92,6 +93,7 @@ public class MatchMenuTests {
 		float x = p2.transform.position.x;
 		s.Run("axis J2A1 1\nwait 0.5\naxis J2A1 0\nwait 0.5");
 		Assert.True(p2.transform.position.x > x + 2);
+		Assert.Single(p2.delayedPickup);	// the health pack, taken through player 2's camera
 		Vector2 toP1 = p1.transform.position - p2.transform.position;
 		Vector2 stick = Quaternion.Euler(0, 0, 15) * toP1.normalized;
 		s.Run($"axis J2A3 {stick.x.ToString(System.Globalization.CultureInfo.InvariantCulture)}\naxis J2A4 {stick.y.ToString(System.Globalization.CultureInfo.InvariantCulture)}\nwait 1");
@@ -131,6 +133,8 @@ public class MatchMenuTests {
 		Vector3 cam = Camera.main.transform.position;
 		s.Run("wait 1");
 		Assert.NotEqual(cam, Camera.main.transform.position);	// the title runs: quitting the paused match left time going
+		// on the title, Options from the pause menu comes back to it with its buttons
+		s.Run($"button Canvas/MainMenu/Quit\nwait 0.2\nbutton {p}menu/Options\nwait 0.2\nbutton Canvas/Options/Cancel\nwait 0.2");
 		s.Run($"button Canvas/MainMenu/Quit\nwait 0.2\nbutton {p}menu/Quit");
 		Assert.True(EngineLoop.QuitRequested);
 

@@ -46,6 +46,10 @@ public class OptionsTests {
 		Assert.Equal(0.3f, AudioListener.volume, 3);
 		Assert.True(Options.colorblind);
 		Assert.Contains("Canvas/PauseMenu/menu/Options/Text: Options", s.Show());
+
+		// The next start of the program applies the saved options.
+		Session.Start("--data", Path.Combine(s.folder, "data")).Run("wait 5");
+		Assert.False(Music.me.gameObject.activeSelf);
 	}
 
 	[Fact]
