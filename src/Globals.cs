@@ -154,9 +154,9 @@ public class Globals : MonoBehaviour {
 		MainMenu.playReady=false;
 		MainMenu.error=string.Empty;
 		int result=MapSaveLoad.LoadMap(MainMenu.playMap,false);
-		if (result==-3) MapEditor.me.setMessage("Map file not found!");
-		else if (result==-2) MapEditor.me.setMessage("Map file corrupted or incompatible!");
-		else if (result==-1) MapEditor.me.setMessage("Error occurred while loading map!");
+		if (result==-3) MainMenu.error="Map file not found!";
+		else if (result==-2) MainMenu.error="Map file corrupted or incompatible!";
+		else if (result==-1) MainMenu.error="Error occurred while loading map!";
 
 		if (!MainMenu.error.Equals(string.Empty)) {
 			SceneManager.LoadScene("title");

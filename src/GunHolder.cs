@@ -255,6 +255,7 @@ public class GunHolder : MonoBehaviour{
 		inventory.Remove(activeGun);
 		if(throwAway){
 			soldier.death.DiscardGun(soldier.death.centralExplosion, Vector3.zero);
+			activeGun = null;	// it flies on, active
 		} else {
 			Destroy(activeGun);
 		}

@@ -353,16 +353,16 @@ public class PlayerUI : MonoBehaviour {
 		}
 		else if (i == 2) {
 			if (Soldier.localPlayerNum == 3) {
-				rtr.anchorMin = new Vector2 (0.25f, 0);
+				rtr.anchorMin = new Vector2 (0.25f, 0.5f);
 				rtr.anchorMax = new Vector2 (0.75f, 1);
 			}
 			else {
-				rtr.anchorMin = new Vector2 (0, 0);
+				rtr.anchorMin = new Vector2 (0, 0.5f);
 				rtr.anchorMax = new Vector2 (0.5f, 1);
 			}
 		}
 		else {
-			rtr.anchorMin = new Vector2 (0.5f, 0);
+			rtr.anchorMin = new Vector2 (0.5f, 0.5f);
 			rtr.anchorMax = new Vector2 (1, 1);
 		}
 	}

@@ -68,6 +68,12 @@ public class MatchMenuTests {
 		Assert.Equal("3", Line(shown, m + "DifficultyValue"));
 		Assert.Equal("Zed the Great", Line(shown, m + "Name [field]"));
 		Assert.True(MainMenu.me.modeCheckbox[1].isChecked);
+
+		// a chosen map that fails to load: back on the title, which tells why
+		File.Delete(Path.Combine(s2.folder, "maps", map));
+		shown = s2.Run($"button {m}Start\nwait 1\nshow");
+		Assert.Equal(-1, Globals.mode);
+		Assert.Contains("Canvas/EditorMessage: <size=25>Map file not found!</size>", shown);
 	}
 
 	[Fact]
@@ -105,11 +111,20 @@ public class MatchMenuTests {
 
 		// the next start brings the players, controls and teams back
 		Session s2 = Start("--data", Path.Combine(s.folder, "data"));
+		Duel2D(s2);
 		s2.Run("wait 3\nbutton Canvas/MainMenu/Play2D\nwait 0.5");
 		Assert.True(MainMenu.me.pteam2d[0].Find("red").GetComponent<MenuCheckbox>().isChecked);
 		Assert.True(MainMenu.me.pteam2d[1].Find("blue").GetComponent<MenuCheckbox>().isChecked);
 		Assert.False(MainMenu.me.p1controlsCheckbox.isChecked);
 		Assert.Equal("Bob", Line(s2.Show(), m + "Name2 [field]"));
+
+		// with four players, the HUDs of players 3 and 4 take the top half, as their cameras do
+		s2.Run($"button {m}Players4\nbutton {m}Start\nwait 1");
+		Vector3[] corners = new Vector3[4];
+		foreach (int i in new[] { 2, 3 }) {
+			((RectTransform)PlayerUI.me.mpuiParent[i].transform).GetWorldCorners(corners);
+			Assert.Equal((360f, 720f), (corners[0].y, corners[1].y));
+		}
 	}
 
 	[Fact]

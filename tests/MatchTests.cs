@@ -67,7 +67,10 @@ public class MatchTests {
 		Assert.Equal("Assault Rifle", p.gunholder.gun.title);
 		s.Run("key -\nwait 0.6");
 		Assert.Equal("Pistol", p.gunholder.gun.title);
-		s.Run("key =\nwait 0.6\nkey g\nwait 0.6");	// back to the rifle, and drop it
+		s.Run("key =\nwait 0.6");	// back to the rifle
+		Gun rifle = p.gunholder.gun;
+		s.Run("key g\nwait 0.6");	// drop it: it flies off into the world
+		Assert.True(rifle && rifle.gameObject.activeInHierarchy && rifle.transform.parent == null);
 		Assert.Equal("Pistol", p.gunholder.gun.title);
 		Assert.Single(p.gunholder.inventory);
 		s.Run("click 1\nwait 0.5");	// View Mode zooms in
