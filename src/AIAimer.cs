@@ -206,6 +206,7 @@ public class AIAimer : MonoBehaviour
                 curTarget = s;
                 curTargetLinger = 0;
                 moved = true;
+                curTargetDistance = (s.transform.position - shoulders.position).magnitude;
             }
             else
                 continue;

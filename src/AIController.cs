@@ -353,7 +353,7 @@ public class AIController : MonoBehaviour {
                 gunsNow += g.clips;
         }
         float useScorePerGun = scorePerGun * Mathf.Pow(scoreAdjustPerGun, gunsNow);
-        float useScorePerHealth = scorePerHealth * Mathf.Clamp01(soldier.health);
+        float useScorePerHealth = scorePerHealth * (1 - Mathf.Clamp01(soldier.health));
 
         int bestScanner = -1;
         float bestScore = 0;

@@ -50,7 +50,7 @@ public class MapList : MonoBehaviour {
     public void Refresh(bool fullRebuild = false) {
         if (fullRebuild) {
             foreach (Transform item in transform) {
-                if (item.gameObject != loading) Destroy(item.gameObject);
+                if (item.gameObject != loading) { item.gameObject.SetActive(false); Destroy(item.gameObject); }
             }
             height = 0f;
         } else {
@@ -91,7 +91,7 @@ public class MapList : MonoBehaviour {
         foreach (string fname in names) {
             bool found = false;
             foreach (Transform item in transform) {
-                if (item.gameObject == loading) continue;
+                if (item.gameObject == loading || !item.gameObject.activeSelf) continue;
                 Text text = item.GetChild(0).GetComponent<Text>();
                 if (!text) continue;
                 if (text.text.Equals(fname)) {

@@ -61,6 +61,7 @@ public class MapPublish : MonoBehaviour {
         // verify the file size
         double size = new FileInfo(fpath).Length; // single precision is not enough to store file size
         if (size > maxUploadSize) {
+            File.Delete(fpath);
             notice.text = warnSizeExceeded;
             return;
         }
@@ -88,6 +89,7 @@ public class MapPublish : MonoBehaviour {
     IEnumerator DoUpload(string fn) {
         WWWForm form = new WWWForm();
         form.AddBinaryData("userfile", File.ReadAllBytes(fn), MapSaveLoad.MakeValidFileName(fname.text), "text/plain");
+        File.Delete(fn);
         form.AddField("uploader", creator.text);
         form.AddField("email", email.text);
         WWW www = new WWW(urlPublish, form);
@@ -118,5 +120,6 @@ public class MapPublish : MonoBehaviour {
                 notice.text = reply;
             }
         }
+        if (!failed) www.Dispose();
     }
 }

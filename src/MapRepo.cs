@@ -164,8 +164,8 @@ public class MapRepo : MonoBehaviour {
 			yield break;
 		}
 		for(int i=0; i<ndat; i++) {
-			if(show3d && !data[i*mapAttrCount+2].EndsWith(MapSaveLoad.mapsExtension)) continue;
-			if(show2d && !data[i*mapAttrCount+2].EndsWith(MapSaveLoad.mapsExtension2d)) continue;
+			if(show3d && !show2d && !data[i*mapAttrCount+2].EndsWith(MapSaveLoad.mapsExtension)) continue;
+			if(show2d && !show3d && !data[i*mapAttrCount+2].EndsWith(MapSaveLoad.mapsExtension2d)) continue;
 			
 			int size = 0;
 			string sizetext = "Unknown filesize";
@@ -382,8 +382,9 @@ public class MapRepo : MonoBehaviour {
 				StartCoroutine(DownloadMap());
 			}
 			choiceTimer = 0f;
+		} else {
+			choiceTimer = doubleClickInterval;
 		}
-		choiceTimer = doubleClickInterval;
 	}
 	
 	public static void ReadMeta() {
@@ -762,15 +763,22 @@ public class MapRepo : MonoBehaviour {
 		string[] sizes = {"B", "KB", "MB", "GB"};
 		FileInfo fi = new FileInfo(filename);
 		double len = fi.Length;
-		int order = 1;
-		len /= 1024;
+		int order = 0;
+		while(len >= 1024 && order < sizes.Length - 1) {
+			order++;
+			len /= 1024;
+		}
 		return string.Format("{0:0.#} {1}", len, sizes[order]);
 	}
 	
 	public static string GetFilesizeFromNumber(int len) {
 		string[] sizes = {"B", "KB", "MB", "GB"};
-		int order = 1;
-		len /= 1024;
-		return string.Format("{0:0.#} {1}", len, sizes[order]);
+		double size = len;
+		int order = 0;
+		while(size >= 1024 && order < sizes.Length - 1) {
+			order++;
+			size /= 1024;
+		}
+		return string.Format("{0:0.#} {1}", size, sizes[order]);
 	}
 }

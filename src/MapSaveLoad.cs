@@ -328,7 +328,7 @@ public class MapSaveLoad : MonoBehaviour
 
 							// Index -1 (written by SaveMap for an unknown prefab) and out-of-range
 							// indices are skipped, so that object is simply missing.
-							if (objInd != -1 && objInd < EditMode.me.availableObjects.Count) {//prevent -1 from being deleted (used in mp load)
+							if (objInd >= 0 && objInd < EditMode.me.availableObjects.Count) {//prevent -1 from being deleted (used in mp load)
 								GameObject theRealThing = EditMode.me.availableObjects[objInd];
 								GameObject aMapObject = (GameObject)GameObject.Instantiate(theRealThing, pos, Quaternion.identity);
 								// Instantiate appends "(Clone)" to names; restoring the prefab
@@ -442,9 +442,9 @@ public class MapSaveLoad : MonoBehaviour
 			fullname = fname;
 		
 		//start at the blocks
+		try {
 		using(FileStream fstream = new FileStream(fullname, FileMode.Create)) {
 			using(BinaryWriter writer = new BinaryWriter (fstream)) {
-				try {
 					//Magic word and length
 					writer.Write (magicWord); //"SSV103"
 					// The first zero is read back as the skipped data length (no bytes), the
@@ -503,11 +503,14 @@ public class MapSaveLoad : MonoBehaviour
 								writer.Write (id);
 						}
 					}
-				} catch (IOException e) {
-					Debug.Log(e);
-					rval = -1; //exception
-				}
 			}
+		}
+		} catch (IOException e) {
+			Debug.Log(e);
+			rval = -1; //exception
+		} catch (System.UnauthorizedAccessException e) {
+			Debug.Log(e);
+			rval = -1; //exception
 		}
 
 		return rval;

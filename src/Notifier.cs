@@ -48,7 +48,7 @@ public class Notifier : MonoBehaviour
 				return;
 			
 			mpNotifier[player].text.text = t;
-			mpNotifier[player].alpha = me.maxAlpha;
+			mpNotifier[player].alpha = mpNotifier[player].maxAlpha;
 		}
 	}
 }

@@ -207,7 +207,7 @@ public class Soldier : MonoBehaviour
 	void OnDestroy()
 	{
 		list.Remove(this);
-		botCount -= 1;
+		if (!isPlayer) botCount -= 1;
 		if (botCount < 0) botCount = 0;
 
 		if (mainPlayer && mainPlayer.Equals(this))

@@ -384,7 +384,7 @@ public class SoldierCamera : MonoBehaviour {
 					rend.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.On;
 				}
 			}
-			else if(rend.shadowCastingMode == UnityEngine.Rendering.ShadowCastingMode.On) { // invisible own shadow
+			else if(rend.shadowCastingMode == UnityEngine.Rendering.ShadowCastingMode.On || rend.shadowCastingMode == UnityEngine.Rendering.ShadowCastingMode.ShadowsOnly) { // invisible own shadow
 				rend.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.ShadowsOnly;
 			}
 			else { // else also hidden

@@ -27,6 +27,9 @@ public class MapFileTests {
 		s.Run("type Canvas/Editor/FileDialog/input my/copy\nbutton Canvas/Editor/FileDialog/confirm");
 		Assert.Equal("Canvas/EditorMessage: Saved", Msg(s));
 		Assert.True(File.Exists(Path.Combine(s.folder, "maps", "my_copy.ssm")));
+		s.Run(Ctrl + "key s\n" + NoCtrl + "wait 0.2\ntype Canvas/Editor/FileDialog/input " + new string('a', 300) + "\nbutton Canvas/Editor/FileDialog/confirm");
+		Assert.Equal("Canvas/EditorMessage: <size=25>Error occurred. Map was not saved correctly.</size>", Msg(s));	// a name too long for the file system
+		s.Run("key Escape");
 		s.Run(Ctrl + "key n\n" + NoCtrl + "button Canvas/Editor/NewDialog/yes\nwait 0.1");
 		Assert.Empty(Block.list);
 		s.Run(Ctrl + "key o\n" + NoCtrl + "wait 0.2\nbutton Canvas/Editor/FileDialog/list/maps/my_copy.ssm\nwait 0.1\nbutton Canvas/Editor/FileDialog/list/maps/my_copy.ssm");

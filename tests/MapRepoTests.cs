@@ -111,6 +111,10 @@ public class MapRepoTests {
 		shown = s.Run("button MainMenu/Play2D\nwait 0.2\nbutton MainMenu/Setup2D/MapRepo\nwait 2.5\nshow\nbutton " + Repo + "Close\nwait 0.1");
 		Assert.Contains(Item + "name: flat.ssm2d", shown);
 		Assert.DoesNotContain("arena.ssm", shown.Substring(shown.IndexOf("Canvas/MapRepo")));
+		MainMenu.me.OpenMapRepo(0);	// both kinds of map
+		shown = s.Run("wait 2.5\nshow\nbutton " + Repo + "Close\nwait 0.1");
+		Assert.Contains(Item + "status2: NEW - to be downloaded", shown);
+		Assert.Contains(Item + "name: flat.ssm2d", shown);
 		server.StopAsync().Wait();	// server down: local maps, with the creators kept
 		shown = s.Run("button MainMenu/Play3D\nwait 0.2\nbutton MainMenu/Setup3D/MapRepo\nwait 2.5\nshow");
 		Assert.Contains("maplabel: Failed to retrieve map list.", shown);

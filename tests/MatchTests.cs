@@ -8,10 +8,10 @@ using Xunit;
 public class MatchTests {
 	// The title menu's 3D setup: the map, then `setup` (more menu commands), Start; clicks to spawn
 	// once the first respawn delay is over.
-	static Session Match(int bots = 0, string setup = "") {
+	static Session Match(int bots = 0, string setup = "", string map = "arena.ssm") {
 		Session s = Session.Start();
 		File.Copy(Path.Combine(s.folder, "maps", "title.title"), Path.Combine(s.folder, "maps", "arena.ssm"));
-		s.Run("wait 2\nbutton Canvas/MainMenu/Play3D\nwait 0.2\nbutton Canvas/MainMenu/Setup3D/Maps/arena.ssm\ntype Canvas/MainMenu/Setup3D/Bots " + bots
+		s.Run("wait 2\nbutton Canvas/MainMenu/Play3D\nwait 0.2\nbutton Canvas/MainMenu/Setup3D/Maps/" + map + "\ntype Canvas/MainMenu/Setup3D/Bots " + bots
 			+ "\n" + setup + "\nbutton Canvas/MainMenu/Setup3D/Start\nwait 4.5\nclick 0\nwait 0.2");
 		Assert.Equal(1, Globals.mode);
 		return s;
@@ -173,6 +173,19 @@ public class MatchTests {
 		Assert.True(shot);
 		Assert.True(picked);
 		Assert.Contains(Soldier.list, so => !so.isPlayer && (so.transform.position - at[Soldier.list.IndexOf(so)]).magnitude > 10);
+	}
+
+	// A wounded bot plans its way over a health pickup (on the shipped map, whose paths join up).
+	[Fact]
+	public void WoundedBotGoesForHealth() {
+		Session s = Match(1, "", "outpost.ssm");
+		Soldier b = Bot();
+		b.GetComponent<AIAimer>().enabled = false;
+		s.Run("wait 2.2");
+		b.health = 0.2f;
+		b.GetComponent<AIController>().mustReset = true;	// it plans anew from here
+		s.Run("wait 6");
+		Assert.Equal(1f, b.health);
 	}
 
 	[Fact]
