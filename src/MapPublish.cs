@@ -106,9 +106,6 @@ public class MapPublish : MonoBehaviour {
         submitImg.color = submitColor;
         if (failed || !string.IsNullOrEmpty(www.error)) {
             Debug.Log(www.error);
-            if (failed) {
-                www.Dispose();
-            }
             notice.text = "Failed to upload map.";
         } else {
             string reply = www.text;
@@ -120,6 +117,6 @@ public class MapPublish : MonoBehaviour {
                 notice.text = reply;
             }
         }
-        if (!failed) www.Dispose();
+        www.Dispose();
     }
 }

@@ -164,8 +164,8 @@ public class MapRepo : MonoBehaviour {
 			yield break;
 		}
 		for(int i=0; i<ndat; i++) {
-			if(show3d && !show2d && !data[i*mapAttrCount+2].EndsWith(MapSaveLoad.mapsExtension)) continue;
-			if(show2d && !show3d && !data[i*mapAttrCount+2].EndsWith(MapSaveLoad.mapsExtension2d)) continue;
+			if(!show2d && !data[i*mapAttrCount+2].EndsWith(MapSaveLoad.mapsExtension)) continue;
+			if(!show3d && !data[i*mapAttrCount+2].EndsWith(MapSaveLoad.mapsExtension2d)) continue;
 			
 			int size = 0;
 			string sizetext = "Unknown filesize";
@@ -760,18 +760,11 @@ public class MapRepo : MonoBehaviour {
 	}
 	
 	public static string GetFilesize(string filename) {
-		string[] sizes = {"B", "KB", "MB", "GB"};
 		FileInfo fi = new FileInfo(filename);
-		double len = fi.Length;
-		int order = 0;
-		while(len >= 1024 && order < sizes.Length - 1) {
-			order++;
-			len /= 1024;
-		}
-		return string.Format("{0:0.#} {1}", len, sizes[order]);
+		return GetFilesizeFromNumber(fi.Length);
 	}
 	
-	public static string GetFilesizeFromNumber(int len) {
+	public static string GetFilesizeFromNumber(long len) {
 		string[] sizes = {"B", "KB", "MB", "GB"};
 		double size = len;
 		int order = 0;

@@ -505,10 +505,7 @@ public class MapSaveLoad : MonoBehaviour
 					}
 			}
 		}
-		} catch (IOException e) {
-			Debug.Log(e);
-			rval = -1; //exception
-		} catch (System.UnauthorizedAccessException e) {
+		} catch (System.Exception e) when (e is IOException || e is System.UnauthorizedAccessException) {
 			Debug.Log(e);
 			rval = -1; //exception
 		}
