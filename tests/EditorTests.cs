@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J7 to J11: the map editor opened from the title, with blocks, selection and clipboard, objects,
+// The map editor opened from the title, with blocks, selection and clipboard, objects,
 // undo and redo, driven through the host's commands; then the rules they rest on.
 public class EditorTests {
 	const string Ctrl = "hold LeftControl\n", NoCtrl = "release LeftControl\n";
@@ -29,7 +29,7 @@ public class EditorTests {
 	static string Msg(Session s) { return s.Run("wait 0.05\nshow").Split('\n').LastOrDefault(l => l.StartsWith("Canvas/EditorMessage: ")); }
 
 	[Fact]
-	public void J7_OpenEditorFromMenuCtrlMAndCommandLine() {
+	public void OpenEditorFromMenuCtrlMAndCommandLine() {
 		Assert.Contains("Canvas/Editor/Toolbox/Add/Text: Add", Editor().Show());
 		Assert.True(MapEditor.editing);
 		Session s = Session.Start();
@@ -44,7 +44,7 @@ public class EditorTests {
 	}
 
 	[Fact]
-	public void J8_BlocksByDraggingErasingAndDepthIn2D() {
+	public void BlocksByDraggingErasingAndDepthIn2D() {
 		Session s = Editor();
 		string shown = s.Run("button Canvas/Editor/Toolbox/Add\npoint -2 0 -2\nwait 0.1\ndown 0\nwait 0.1\npoint 2 0 3\nwait 0.1\nshow");
 		Assert.Contains("Canvas/EditorCoords: 4 x 0 x 5", shown);
@@ -59,7 +59,7 @@ public class EditorTests {
 	}
 
 	[Fact]
-	public void J9_SelectionAndClipboard() {
+	public void SelectionAndClipboard() {
 		Session s = Editor();
 		s.Run(Drag(-4, -2, 4, 2, 2) + Place("Health", 2, 2, 0));
 		s.Run("key Delete");
@@ -80,7 +80,7 @@ public class EditorTests {
 	}
 
 	[Fact]
-	public void J10_ObjectsChosenPlacedRefusedAndDeleted() {
+	public void ObjectsChosenPlacedRefusedAndDeleted() {
 		Session s = Editor();
 		foreach (GameObject o in EditMode.me.availableObjects) {
 			s.Run("button Canvas/Editor/Toolbox/Objects\nbutton Canvas/Editor/Toolbox/ObjectMenu/" + o.name.Replace(" ", ""));
@@ -99,7 +99,7 @@ public class EditorTests {
 	}
 
 	[Fact]
-	public void J11_UndoAndRedo() {
+	public void UndoAndRedo() {
 		Session s = Editor();
 		s.Run(Drag(-4, -4, 4, 4, 2));	// a step left behind by an earlier editor
 		s = Editor();

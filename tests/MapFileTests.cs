@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J12 map files, J14 AI waypoints, J15 testing the map, J16 the editor view, driven through the
+// Map files, AI waypoints, testing the map and the editor view, driven through the
 // host's commands on the shipped maps; then MapSaveLoad's format versions and failure codes.
 public class MapFileTests {
 	const string Ctrl = "hold LeftControl\n", NoCtrl = "release LeftControl\n";
@@ -17,7 +17,7 @@ public class MapFileTests {
 	static string Msg(Session s) { return s.Run("wait 0.05\nshow").Split('\n').LastOrDefault(l => l.StartsWith("Canvas/EditorMessage: ")); }
 
 	[Fact]
-	public void J12_SaveNewOpenByDoubleClickAndFailures() {
+	public void SaveNewOpenByDoubleClickAndFailures() {
 		Session s = Session.Start("outpost.ssm");
 		s.Run("wait 1");
 		string before = World();
@@ -44,7 +44,7 @@ public class MapFileTests {
 	}
 
 	[Fact]
-	public void J14_WaypointsBuildWithProgressAndAskForRebuild() {
+	public void WaypointsBuildWithProgressAndAskForRebuild() {
 		Session s = Session.Start();
 		s.Run("wait 1\nbutton Canvas/MainMenu/MapEditor\nwait 1\nmouse 640 360\n" + string.Concat(Enumerable.Repeat("key -\n", 40)) + "wait 0.5");
 		s.Run("button Canvas/Editor/FileMenu/Waypoints\nbutton Canvas/Editor/WaypointDialog/Low\nwait 0.2");	// an empty map
@@ -62,7 +62,7 @@ public class MapFileTests {
 	}
 
 	[Fact]
-	public void J15_TestAsSoldierAndWithBots() {
+	public void TestAsSoldierAndWithBots() {
 		Session s = Session.Start("outpost.ssm");
 		s.Run("wait 1\n" + Ctrl + "key p\n" + NoCtrl + "wait 1");
 		Assert.False(MapEditor.editing);
@@ -88,7 +88,7 @@ public class MapFileTests {
 	}
 
 	[Fact]
-	public void J16_PanAltitudeHomeLocksTransparencyAndViews() {
+	public void PanAltitudeHomeLocksTransparencyAndViews() {
 		Session s = Session.Start("outpost.ssm");
 		s.Run("wait 1\nmouse 640 360\nhold d\nwait 0.5\nrelease d");
 		Transform me = MapEditor.me.transform, cam = me.GetComponent<MapEditor>().mycam;

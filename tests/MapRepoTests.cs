@@ -12,7 +12,7 @@ using Microsoft.AspNetCore.Builder;
 using UnityEngine;
 using Xunit;
 
-// J4 the map repository and J13 publishing, against the map server stand-in on a free loopback
+// The map repository and publishing, against the map server stand-in on a free loopback
 // port; then the rules they rest on: reading the server's list, the sort orders, the MRU limit.
 public class MapRepoTests {
 	const string Repo = "MapRepo(Clone)/Window/";
@@ -76,7 +76,7 @@ public class MapRepoTests {
 	}
 
 	[Fact]
-	public void J4_RepositoryListsDownloadsAndChoosesMaps() {
+	public void RepositoryListsDownloadsAndChoosesMaps() {
 		using WebApplication server = Server(out string url, out string folder);
 		Session s = Start("--maps-server", url);
 		File.WriteAllBytes(Path.Combine(s.folder, "maps", "local.ssm"), Map(s, "local"));
@@ -122,7 +122,7 @@ public class MapRepoTests {
 	}
 
 	[Fact]
-	public void J13_PublishUploadsTheMapForOthers() {
+	public void PublishUploadsTheMapForOthers() {
 		using WebApplication server = Server(out string url, out string folder);
 		Session s = Session.Start("--maps-server", url);
 		string dlg = "Canvas/Editor/PublishDialog/";

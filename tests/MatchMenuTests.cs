@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// J2 3D match from the menu, J3 2D local match with gamepad players, J22 pause menu, and the team
+// A 3D match from the menu, a 2D local match with gamepad players, the pause menu, and the team
 // assignment of Globals.GetPlayData.
 public class MatchMenuTests {
 	// A shipped map with the extension, or the title map copied under a test name.

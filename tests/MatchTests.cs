@@ -3,7 +3,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J17 to J21: a 3D match started from the title menu on a copy of the title map ("arena.ssm"),
+// A 3D match started from the title menu on a copy of the title map ("arena.ssm"),
 // played with the host's commands; and the rules they rest on.
 public class MatchTests {
 	// The title menu's 3D setup: the map, then `setup` (more menu commands), Start; clicks to spawn
@@ -41,7 +41,7 @@ public class MatchTests {
 	static string Shoot(Session s) { return s.Run("down 0\nwait 0.05\nup 0\nwait 0.2\nshow"); }
 
 	[Fact]
-	public void J17PlayingASoldier() {
+	public void PlayingASoldier() {
 		Session s = Match();
 		Soldier p = Soldier.mainPlayer;
 		Assert.False(p.deadState);
@@ -87,7 +87,7 @@ public class MatchTests {
 	}
 
 	[Fact]
-	public void J18Combat() {
+	public void CombatHitsHelmHeadDeathAndRespawn() {
 		Session s = Match(1);
 		Soldier p = Soldier.mainPlayer;
 		p.godMode = true;
@@ -137,7 +137,7 @@ public class MatchTests {
 	}
 
 	[Fact]
-	public void J19Pickups() {
+	public void PickupsHealJetpackAndGun() {
 		Session s = Match();
 		Soldier p = Soldier.mainPlayer;
 		s.Run("wait 2.2");
@@ -157,7 +157,7 @@ public class MatchTests {
 	}
 
 	[Fact]
-	public void J20Bots() {
+	public void BotsShootPickUpAndRoam() {
 		Session s = Match(3, "slide Canvas/MainMenu/Setup3D/Difficulty 4");
 		Soldier.mainPlayer.godMode = true;
 		Assert.Equal(4, AIAimer.difficulty);
@@ -189,7 +189,7 @@ public class MatchTests {
 	}
 
 	[Fact]
-	public void J21ScoreClockAndHud() {
+	public void ScoreClockAndHud() {
 		Session s = Match(2, "type Canvas/MainMenu/Setup3D/Time 1");
 		Soldier p = Soldier.mainPlayer;
 		p.godMode = true;
@@ -334,9 +334,9 @@ public class MatchTests {
 		Assert.Empty(p.delayedPickup);
 	}
 
-	// J17 in 2D: the soldier aims where the mouse points.
+	// In 2D, the soldier aims where the mouse points.
 	[Fact]
-	public void J17MouseAimIn2D() {
+	public void MouseAimIn2D() {
 		Session s = Session.Start();
 		string m = "Canvas/MainMenu/Setup2D/";
 		s.Run($"wait 3\nbutton Canvas/MainMenu/Play2D\nwait 0.5\nbutton {m}Maps/ledges.ssm2d\nbutton {m}Players1\ntype {m}Bots 0\nbutton {m}Start\nwait 6\nmouse 640 360\ndown 0\nwait 1\nup 0");

@@ -4,7 +4,7 @@ using System.Xml.Linq;
 using UnityEngine;
 using Xunit;
 
-// J5 Options and J6 gamepad configuration, and the rules their config.xml rests on.
+// Options and gamepad configuration, and the rules their config.xml rests on.
 public class OptionsTests {
 	// The value of an option in the session's config.xml (player and index for bindings), or null.
 	static string Saved(Session s, string name, int player = -1, int index = -1) {

@@ -2,7 +2,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// J1: the program starts on Loading, moves to the title, shows the menu and a tip, and bots fight
+// The program starts on Loading, moves to the title, shows the menu and a tip, and bots fight
 // on the title map behind it.
 public class TitleTests {
 	[Fact]
