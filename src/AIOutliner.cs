@@ -78,7 +78,7 @@ public class AIOutliner : MonoBehaviour
         {
             for (int i = 0; i < waypoint.Count; i++)
             {
-                GameObject instance = Instantiate(testwaypoint, waypoint[i], Quaternion.identity) as GameObject;
+                GameObject instance = Instantiate(testwaypoint, waypoint[i], Quaternion.identity);
                 instance.GetComponent<TestWaypoint>().dest = paths[i];
             }
         }
@@ -177,7 +177,7 @@ public class AIOutliner : MonoBehaviour
                     }
                     if (!curTester)
                     {
-                        curTester = Instantiate(aiTesterPrefab, waypoint[curWaypoint], Quaternion.identity) as GameObject;
+                        curTester = Instantiate(aiTesterPrefab, waypoint[curWaypoint], Quaternion.identity);
                     }
                     AIPathTester test = curTester.GetComponent<AIPathTester>();
                     test.target = waypoint[curTarget];

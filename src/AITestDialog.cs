@@ -55,7 +55,7 @@ public class AITestDialog : MonoBehaviour
         DeleteDummies();
         for (int i = 0; i < numInput; i++)
         {
-            GameObject objGO = (GameObject)Object.Instantiate(Globals.me.defaultSoldier);
+            GameObject objGO = Object.Instantiate(Globals.me.defaultSoldier);
             soldiersToDelete.Add(objGO);
             Soldier obj = objGO.GetComponent<Soldier>();
             obj.isPlayer = false;

@@ -44,7 +44,7 @@ public class Batcher : MonoBehaviour
             else
             {
                 me.inBatch.Add(b.gameObject);
-                GameObject clone = Instantiate(b.gameObject, me.root.transform, true) as GameObject;
+                GameObject clone = Instantiate(b.gameObject, me.root.transform, true);
                 b.gameObject.SetActive(false);
                 Block cloneBlock = clone.GetComponent<Block>();
                 BlockData cloneBlockData = clone.GetComponent<BlockData>();

@@ -70,7 +70,7 @@ public class Clipboard : MonoBehaviour
         EditHistory.StartStep("Paste");
         foreach (Transform tf in me.transform)
         {
-            GameObject go = Instantiate(tf.gameObject, tf.position, tf.rotation) as GameObject;
+            GameObject go = Instantiate(tf.gameObject, tf.position, tf.rotation);
             go.name = tf.name;
             Transform newtf = go.transform;
             newtf.SetParent(null, true);
@@ -112,7 +112,7 @@ public class Clipboard : MonoBehaviour
         added.Add(t);
         // The clone is a root object at the source's world pose, so in EndCopy its localPosition
         // equals its world position.
-        GameObject go = Instantiate(t.gameObject, t.position, t.rotation) as GameObject;
+        GameObject go = Instantiate(t.gameObject, t.position, t.rotation);
         children.Add(go.transform);
         go.name = t.name;
     }

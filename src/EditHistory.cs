@@ -114,7 +114,7 @@ public class EditHistory : MonoBehaviour
 			if (act.action == EditAction.ActionType.DelCube)
 			{
 				// undelete cube
-				GameObject newCube = Instantiate(me.mapedit.blockPrefab, (act.pStart+act.pEnd)*0.5f, Quaternion.identity) as GameObject;
+				GameObject newCube = Instantiate(me.mapedit.blockPrefab, (act.pStart+act.pEnd)*0.5f, Quaternion.identity);
 				newCube.transform.localScale = act.pEnd-act.pStart;
 				newCube.GetComponent<Block>().Init(false);
 			}
@@ -177,7 +177,7 @@ public class EditHistory : MonoBehaviour
 				// undelete obj
 				if (act.kind >= 0 && act.kind < EditMode.me.availableObjects.Count)
 				{
-					GameObject newCube = Instantiate(EditMode.me.availableObjects[act.kind], act.pStart, Quaternion.identity) as GameObject;
+					GameObject newCube = Instantiate(EditMode.me.availableObjects[act.kind], act.pStart, Quaternion.identity);
 					newCube.name = EditMode.me.availableObjects[act.kind].name;
 				}
 			}
@@ -241,7 +241,7 @@ public class EditHistory : MonoBehaviour
 			if (act.action == EditAction.ActionType.AddCube)
 			{
 				// redo adding cube
-				GameObject newCube = Instantiate(me.mapedit.blockPrefab, (act.pStart+act.pEnd)*0.5f, Quaternion.identity) as GameObject;
+				GameObject newCube = Instantiate(me.mapedit.blockPrefab, (act.pStart+act.pEnd)*0.5f, Quaternion.identity);
 				newCube.transform.localScale = act.pEnd-act.pStart;
 				newCube.GetComponent<Block>().Init(false);
 			}
@@ -306,7 +306,7 @@ public class EditHistory : MonoBehaviour
 				// redo adding obj
 				if (act.kind >= 0 && act.kind < EditMode.me.availableObjects.Count)
 				{
-					GameObject newCube = Instantiate(EditMode.me.availableObjects[act.kind], act.pStart, Quaternion.identity) as GameObject;
+					GameObject newCube = Instantiate(EditMode.me.availableObjects[act.kind], act.pStart, Quaternion.identity);
 					newCube.name = EditMode.me.availableObjects[act.kind].name;
 				}
 			}

@@ -124,21 +124,21 @@ public class Globals : MonoBehaviour {
 
 		holePool=new BulletHole[holePoolSize];
 		for (int j=0;j<holePoolSize;j++) {
-			GameObject tmp=(GameObject)Instantiate(holePrefab);
+			GameObject tmp=Instantiate(holePrefab);
 			holePool[j]=tmp.GetComponent<BulletHole>();
 			tmp.SetActive(false);
 		}
 
 		trailPool=new BulletTrail[trailPoolSize];
 		for (int j=0;j<trailPoolSize;j++) {
-			GameObject tmp=(GameObject)Instantiate(trailPrefab);
+			GameObject tmp=Instantiate(trailPrefab);
 			trailPool[j]=tmp.GetComponent<BulletTrail>();
 			tmp.SetActive(false);
 		}
 
 		shellPool=new BulletShell[shellPoolSize];
 		for (int j=0;j<shellPoolSize;j++) {
-			GameObject tmp=(GameObject)Instantiate(shellPrefab);
+			GameObject tmp=Instantiate(shellPrefab);
 			shellPool[j]=tmp.GetComponent<BulletShell>();
 			tmp.SetActive(false);
 		}
@@ -179,7 +179,7 @@ public class Globals : MonoBehaviour {
 		Soldier.localPlayer = new Soldier[Soldier.localPlayerNum];
 		Soldier.localPlayer[0] = Soldier.mainPlayer;
 		for (int j=1;j<Soldier.localPlayerNum;j++) {
-			GameObject tmp = (GameObject)Instantiate(Soldier.mainPlayer.gameObject);
+			GameObject tmp = Instantiate(Soldier.mainPlayer.gameObject);
 			Soldier tmpscript = tmp.GetComponent<Soldier>();
 			tmpscript.playerInd=j;
 			tmpscript.con.PrepareControls();
@@ -205,7 +205,7 @@ public class Globals : MonoBehaviour {
 
 		AIAimer.difficulty = MainMenu.playBotDiff;
 		for (int j=0;j<MainMenu.playBotCount;j++) {
-			GameObject tmp=(GameObject)Instantiate(defaultSoldier);
+			GameObject tmp=Instantiate(defaultSoldier);
 			Soldier tmpscript=tmp.GetComponent<Soldier>();
 			tmpscript.isPlayer=false;
 			if (MainMenu.playMode==(int)Batcher.GameMode.FFA) tmpscript.team = 0;
@@ -305,7 +305,7 @@ public class Globals : MonoBehaviour {
 		me.exptr.position=pos;
 		me.expps[0].Emit(expBlazeCount);
 		me.expps[1].Emit(expSmokeCount);
-		GameObject a = (GameObject)Instantiate(me.defaultSoundSource,pos,Quaternion.identity);
+		GameObject a = Instantiate(me.defaultSoundSource,pos,Quaternion.identity);
 		AudioSource ac = a.GetComponent<AudioSource>();
 		ac.volume=1;
 		ac.clip=me.explodeSound;

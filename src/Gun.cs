@@ -122,7 +122,7 @@ public class Gun : MonoBehaviour{
 			audioCount = Mathf.Min(audioCount,audioCountMax);
 			au = new AudioSource[audioCount];
 			for(int i=0; i<au.Length; i++){
-				GameObject newSrc = Instantiate(Globals.me.defaultSoundSource, transform.position, transform.rotation, transform) as GameObject;
+				GameObject newSrc = Instantiate(Globals.me.defaultSoundSource, transform.position, transform.rotation, transform);
 				au[i] = newSrc.GetComponent<AudioSource>();
 				au[i].clip = sound;
 			}
@@ -269,7 +269,7 @@ public class Gun : MonoBehaviour{
 				muzzleSmoke.Emit(smokeCount);
 			}
 
-			if((int)Options.shells > 0 && shellPrefab){
+			if(Options.shells > 0 && shellPrefab){
 				Vector3 sForce = shellForce + Random.onUnitSphere*(0.1f*shellForceMag);
 				if(soldier.anim.leftHanded){
 					sForce.x = -sForce.x;
@@ -282,10 +282,10 @@ public class Gun : MonoBehaviour{
 						Globals.me.shellPoolIndex = 0;
 					}
 				} else {
-					newb = Instantiate(shellPrefab, transform.TransformPoint(shellPos), transform.rotation) as GameObject;
+					newb = Instantiate(shellPrefab, transform.TransformPoint(shellPos), transform.rotation);
 					Rigidbody rb = newb.GetComponent<Rigidbody>();
 					rb.AddForceAtPosition(sForce, rb.transform.position+1f*Random.onUnitSphere, ForceMode.Impulse);	// A BIT of random torque
-					if((int)Options.shells == 1){
+					if(Options.shells == 1){
 						MeshRenderer shellMR = newb.GetComponent<MeshRenderer>();
 						shellMR.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 					}

@@ -141,7 +141,7 @@ public class GunHolder : MonoBehaviour{
 		}
 
 		// or instantiate
-		newGo = Instantiate(gunPrefab) as GameObject;
+		newGo = Instantiate(gunPrefab);
 		newGo.name = gunPrefab.name;
 		newGo.transform.parent = transform;
 	

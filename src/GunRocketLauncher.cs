@@ -42,7 +42,7 @@ public class GunRocketLauncher : MonoBehaviour{
 		if(smokePrt){
 			smokePrt.Emit(smokePrtEmit);
 		}
-		GameObject newRkt = Instantiate(rocket, transform.parent.position, rocket.transform.rotation ) as GameObject;
+		GameObject newRkt = Instantiate(rocket, transform.parent.position, rocket.transform.rotation );
 		newRkt.transform.parent = null;
 		Rocket scr = newRkt.GetComponent<Rocket>();
 		scr.damage = damage;

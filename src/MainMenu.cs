@@ -305,7 +305,7 @@ public class MainMenu : MonoBehaviour {
 	}
 
 	public void OpenMapRepo(int type){
-		var go = Instantiate(mapRepoPrefab, transform.parent) as GameObject;
+		var go = Instantiate(mapRepoPrefab, transform.parent);
 		var mr = go.GetComponent<MapRepo>();
 		mr.show2d = (type==0 || type==2);
 		mr.show3d = (type==0 || type==1);

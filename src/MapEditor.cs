@@ -539,7 +539,7 @@ public class MapEditor : MonoBehaviour {
 
 			if(!pointerObjectGhost || !pointerObjectGhost.name.Equals(emode.objectPrefab.name)) {
 				if(pointerObjectGhost) Destroy(pointerObjectGhost);
-				pointerObjectGhost = Instantiate(emode.objectPrefab, pointer.position, Quaternion.identity) as GameObject;
+				pointerObjectGhost = Instantiate(emode.objectPrefab, pointer.position, Quaternion.identity);
 				pointerObjectGhost.name = emode.objectPrefab.name;
 				pointerObjectGhost.transform.SetParent(pointer, true);
 
@@ -935,7 +935,7 @@ public class MapEditor : MonoBehaviour {
 							Destroy(m.gameObject);
 						}
 					}
-					GameObject o = Instantiate(emode.objectPrefab, pointer.position, Quaternion.identity) as GameObject;
+					GameObject o = Instantiate(emode.objectPrefab, pointer.position, Quaternion.identity);
 					o.name = emode.objectPrefab.name;
 					
 					EditHistory.EndStep();
@@ -1097,7 +1097,7 @@ public class MapEditor : MonoBehaviour {
 		}
 		EditHistory.StepAddAction(EditHistory.EditAction.ActionType.AddCube, sp1, sp2);
 
-		GameObject nc = Instantiate(blockPrefab, (sp1 + sp2) * 0.5f, Quaternion.identity) as GameObject;
+		GameObject nc = Instantiate(blockPrefab, (sp1 + sp2) * 0.5f, Quaternion.identity);
 		nc.transform.localScale = spawnDiff;
 		nc.GetComponent<Block>().Init(false);
 
@@ -1360,7 +1360,7 @@ public class MapEditor : MonoBehaviour {
 		else if(xyz == 2) {
 			newp1.z = at;
 		}
-		GameObject nc = Instantiate(blockPrefab, (newp1 + p2) * 0.5f, Quaternion.identity) as GameObject;
+		GameObject nc = Instantiate(blockPrefab, (newp1 + p2) * 0.5f, Quaternion.identity);
 		nc.transform.localScale = p2 - newp1;
 		nc.GetComponent<Block>().Init(false);
 

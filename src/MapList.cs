@@ -100,7 +100,7 @@ public class MapList : MonoBehaviour {
                 }
             }
             if (!found) {
-                GameObject go = Instantiate(listItemPrefab, transform.position, Quaternion.identity) as GameObject;
+                GameObject go = Instantiate(listItemPrefab, transform.position, Quaternion.identity);
                 go.transform.SetParent(transform, false);
                 RectTransform rt = go.GetComponent<RectTransform>();
                 rt.anchoredPosition = new Vector2(0f, -height);

@@ -289,7 +289,7 @@ public class MapRepo : MonoBehaviour {
 			}
 		}
 		
-		GameObject nobj = Instantiate(listItemPrefab, content.position, Quaternion.identity) as GameObject;
+		GameObject nobj = Instantiate(listItemPrefab, content.position, Quaternion.identity);
 		nobj.transform.SetParent(content, false);
 		
 		RectTransform rttr = nobj.GetComponent<RectTransform>();

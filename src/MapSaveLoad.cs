@@ -330,7 +330,7 @@ public class MapSaveLoad : MonoBehaviour
 							// indices are skipped, so that object is simply missing.
 							if (objInd >= 0 && objInd < EditMode.me.availableObjects.Count) {//prevent -1 from being deleted (used in mp load)
 								GameObject theRealThing = EditMode.me.availableObjects[objInd];
-								GameObject aMapObject = (GameObject)GameObject.Instantiate(theRealThing, pos, Quaternion.identity);
+								GameObject aMapObject = GameObject.Instantiate(theRealThing, pos, Quaternion.identity);
 								// Instantiate appends "(Clone)" to names; restoring the prefab
 								// name lets EditMode.getObjectInd find it on the next save.
 								aMapObject.name = theRealThing.name;

@@ -20,7 +20,7 @@ public class Music : MonoBehaviour
 		me = this;
 		DontDestroyOnLoad(gameObject);
 
-		au = GetComponent<AudioSource>() as AudioSource;
+		au = GetComponent<AudioSource>();
 		au.volume = 0;
 		au.Play();
 		lastTime = Time.unscaledTime;

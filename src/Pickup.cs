@@ -35,7 +35,7 @@ public class Pickup : MonoBehaviour {
 	{
 		if (fromPrefab && !init) {
 			// keep a copy of the prefab as child
-			GameObject child = Object.Instantiate(fromPrefab) as GameObject;
+			GameObject child = Object.Instantiate(fromPrefab);
 			child.transform.parent = this.transform;
 			child.transform.localPosition = Vector3.zero;
 			child.transform.SetAsFirstSibling();

@@ -36,7 +36,7 @@ public class PlayerList : MonoBehaviour {
 		}
 		foreach (Soldier s in Soldier.list) {
 			if (s.team == team && !listed.ContainsKey(s)) {
-				GameObject newItem = Instantiate(listItemPrefab, transform.position, Quaternion.identity) as GameObject;
+				GameObject newItem = Instantiate(listItemPrefab, transform.position, Quaternion.identity);
 				newItem.transform.SetParent(transform, false);
 				RectTransform nwpos = newItem.GetComponent<RectTransform>();
 				nwpos.anchoredPosition = new Vector2(0, -listItemHeight * listed.Count);

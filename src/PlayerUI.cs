@@ -412,8 +412,7 @@ public class PlayerUI : MonoBehaviour {
 		if (!me) {
 			return null;
 		}
-		GameObject newGp = null;
-		newGp = Instantiate(me.gunPanelPrefab) as GameObject;
+		GameObject newGp = Instantiate(me.gunPanelPrefab);
 		GunPanel gp = newGp.GetComponent<GunPanel>();
 		gp.AssignGun(gun);
 

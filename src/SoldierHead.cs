@@ -50,7 +50,7 @@ public class SoldierHead : MonoBehaviour {
 		Rigidbody riggy = gameObject.GetComponent<Rigidbody>();
 		if (!riggy) {return;}
 		
-		GameObject newHead = Instantiate(Globals.me.defaultHead, transform.position, transform.rotation, transform.parent) as GameObject;
+		GameObject newHead = Instantiate(Globals.me.defaultHead, transform.position, transform.rotation, transform.parent);
 		var sh = newHead.GetComponent<SoldierHead>();
 		sh.inPlace = false;
 		newHead.GetComponent<Collider>().enabled = true;

@@ -48,7 +48,7 @@ public class TitleDisplay : MonoBehaviour {
 			// Half the spawn points rounded up, capped at maxSoldiers: 5 points give 3 bots.
 			int c = Mathf.Min( Mathf.CeilToInt( SpawnPoint.list.Count*0.5f ) , maxSoldiers );
 			for (int i = 0; i < c; i++) {
-				GameObject go = Instantiate(Globals.me.defaultSoldier) as GameObject;
+				GameObject go = Instantiate(Globals.me.defaultSoldier);
 				Soldier s = go.GetComponent<Soldier>();
 				s.isPlayer = false;
 				s.team = 0;
