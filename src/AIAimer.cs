@@ -74,10 +74,10 @@ public class AIAimer : MonoBehaviour
     {
         gunholder = soldier.gunholder;
         headOffset = Vector3.up * soldier.bodyCol.height * 0.3f;
-        firingDutyCycle = diffDutyCycles[difficulty] + Random.Range(-0.05f, flucCycle);
-        perceptionLag = diffLags[difficulty] + Random.Range(-0.03f, flucLag);
-        inaccOffset = diffOffsets[difficulty] + Random.Range(-0.008f, flucOffset);
-        scopeAimImprovement = diffAimImprovement + Random.Range(-0.2f, flucAimImprovement);
+        firingDutyCycle = diffDutyCycles[difficulty] + Random.Range(-flucCycle, flucCycle);
+        perceptionLag = diffLags[difficulty] + Random.Range(-flucLag, flucLag);
+        inaccOffset = diffOffsets[difficulty] + Random.Range(-flucOffset, flucOffset);
+        scopeAimImprovement = diffAimImprovement + Random.Range(-flucAimImprovement, flucAimImprovement);
     }
 
     private float healthprev;

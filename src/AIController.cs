@@ -286,7 +286,7 @@ public class AIController : MonoBehaviour {
         Vector2 targetdir2dxz = new Vector2(targetdir.x, targetdir.z);
 
         RaycastHit hit;
-        con.m_Jump = Physics.Raycast(transform.position + Vector3.down * maxClimb, targetdir2d, out hit, m_CharacterController.radius + 1, 1 << 8);
+        con.m_Jump = Physics.Raycast(transform.position + Vector3.down * maxClimb, targetdir2d, out hit, m_CharacterController.radius + 1, 1 << Globals.blockLayer);
         if (con.m_Jump)
             targetdir = Vector3.ProjectOnPlane(targetdir, hit.normal);
         moveTo = targetdir;
@@ -315,7 +315,7 @@ public class AIController : MonoBehaviour {
                 targetdirFlat = transform.forward * con.m_Input.y + transform.right * con.m_Input.x;
             else
                 targetdirFlat = Vector3.right * con.m_Input.x;
-            con.m_Jump = !Physics.Raycast(transform.position + targetdirFlat * m_CharacterController.radius * 0.5f, Vector3.down, tillGround, 1 << 8);
+            con.m_Jump = !Physics.Raycast(transform.position + targetdirFlat * m_CharacterController.radius * 0.5f, Vector3.down, tillGround, 1 << Globals.blockLayer);
         }
     }
 
@@ -425,7 +425,7 @@ public class AIController : MonoBehaviour {
         float len = (p1 - p2).magnitude;
         if (len == 0)
             return true;
-        return !Physics.Raycast(p1, p2 - p1, len, 1 << 8);
+        return !Physics.Raycast(p1, p2 - p1, len, 1 << Globals.blockLayer);
     }
 
     private void OnDrawGizmosSelected()

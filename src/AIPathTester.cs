@@ -141,7 +141,7 @@ public class AIPathTester : MonoBehaviour
             Ray ray = new Ray();
             ray.origin = transform.position + m_CharacterController.center;
             ray.direction = Vector3.up;
-            if (Physics.SphereCast(ray, m_CharacterController.radius, m_CharacterController.height * 0.5f, 256))
+            if (Physics.SphereCast(ray, m_CharacterController.radius, m_CharacterController.height * 0.5f, 1 << Globals.blockLayer))
             {
                 return Vector3.zero;
             }
@@ -155,7 +155,7 @@ public class AIPathTester : MonoBehaviour
         Vector3 desiredFor = target - transform.position;
         Vector2 desiredForXZ = new Vector2(desiredFor.x, desiredFor.z);
         RaycastHit hitInfo;
-        m_Jump = Physics.Raycast(transform.position + colliderBase, transform.forward, out hitInfo, m_CharacterController.radius + 1f, 256);
+        m_Jump = Physics.Raycast(transform.position + colliderBase, transform.forward, out hitInfo, m_CharacterController.radius + 1f, 1 << Globals.blockLayer);
         if(m_Jump)
         {
             desiredFor = Vector3.ProjectOnPlane(desiredFor, hitInfo.normal);
@@ -167,7 +167,7 @@ public class AIPathTester : MonoBehaviour
         }
         if (!m_Jump && desiredForXZ.magnitude > -desiredFor.y * 2f)
         {
-            m_Jump = !Physics.Raycast(transform.position + transform.forward*m_CharacterController.radius*0.5f, Vector3.down, tillGround, 256);
+            m_Jump = !Physics.Raycast(transform.position + transform.forward*m_CharacterController.radius*0.5f, Vector3.down, tillGround, 1 << Globals.blockLayer);
         }
         m_Jetpack = false;
         m_Input = Vector2.up;

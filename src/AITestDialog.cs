@@ -59,7 +59,7 @@ public class AITestDialog : MonoBehaviour
             soldiersToDelete.Add(objGO);
             Soldier obj = objGO.GetComponent<Soldier>();
             obj.isPlayer = false;
-            if (prepareFor == 0)
+            if (prepareFor == (int)Batcher.GameMode.FFA)
             {
                 obj.team = 0;
             }
@@ -77,7 +77,7 @@ public class AITestDialog : MonoBehaviour
             }
         }
         Soldier.localPlayerNum = 1;
-        if(prepareFor == 0)
+        if(prepareFor == (int)Batcher.GameMode.FFA)
         {
             Soldier.mainPlayer.team = 0;
         }

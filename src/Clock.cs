@@ -144,7 +144,7 @@ public class Clock : MonoBehaviour
 
             // Game mode 1 compares the two team scores; a tie shows the draw text in the default
             // finish colour.
-            if (Globals.curGameMode == 1)
+            if (Globals.curGameMode == (int)Batcher.GameMode.Teams)
             {
                 if(Globals.teamScore[0] > Globals.teamScore[1])
                 {

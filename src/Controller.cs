@@ -156,7 +156,7 @@ public class Controller : MonoBehaviour
 		{
 			m_Crouch = false;
 			
-			if (Physics.Raycast(transform.position, Vector3.down, (tillGround), 256))
+			if (Physics.Raycast(transform.position, Vector3.down, (tillGround), 1 << Globals.blockLayer))
 			{
 				oweJump = true;
 				
@@ -164,7 +164,7 @@ public class Controller : MonoBehaviour
 				// check if there is an obstacle in front
 				if (soldier.isPlayer)
 				{
-					if (Physics.Raycast(transform.position + colliderBase, transform.forward, m_CharacterController.radius + 1, 256))
+					if (Physics.Raycast(transform.position + colliderBase, transform.forward, m_CharacterController.radius + 1, 1 << Globals.blockLayer))
 						m_Jump = true;
 				}
 			}
@@ -223,10 +223,10 @@ public class Controller : MonoBehaviour
 			// keep crouching players from walking off ledges
 			if (soldier.isPlayer && anim.crouching > 0)
 			{
-				if (!Physics.Raycast(transform.position + (m_MoveDir.x*Time.fixedDeltaTime)*Vector3.right, Vector3.down, tillGround, 256))
+				if (!Physics.Raycast(transform.position + (m_MoveDir.x*Time.fixedDeltaTime)*Vector3.right, Vector3.down, tillGround, 1 << Globals.blockLayer))
 					m_MoveDir.x = 0;
 				
-				if (!Globals.is2D && !Physics.Raycast(transform.position + (m_MoveDir.z*Time.fixedDeltaTime)*Vector3.forward, Vector3.down, tillGround, 256))
+				if (!Globals.is2D && !Physics.Raycast(transform.position + (m_MoveDir.z*Time.fixedDeltaTime)*Vector3.forward, Vector3.down, tillGround, 1 << Globals.blockLayer))
 					m_MoveDir.z = 0;
 			}
 		}

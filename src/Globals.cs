@@ -392,7 +392,7 @@ public class Globals : MonoBehaviour {
 
 	void OnApplicationFocus(bool focusStatus) {
 		if (!focusStatus && Time.time > 1 && !Application.isEditor) {
-			if (mode > 0 || (mode == 0 && !MapEditor.editing)) paused=true;
+			if (mode > 0 || (mode == GameMode.Edit && !MapEditor.editing)) paused=true;
 		}
 	}
 }

@@ -36,7 +36,7 @@ public class Gun : MonoBehaviour{
 	public float headshotMultiplier = 1.5f;
 
 	public const float minBulletTrailLength = 5f;
-	public const int hitmaskLayer = 9;
+	public const int hitmaskLayer = Globals.hitmaskLayer;
 
 	public int ammoMax;	// changes when you take ammo
 	[HideInInspector]public int ammo;	// used ammo
@@ -246,7 +246,7 @@ public class Gun : MonoBehaviour{
 			if(!noParticles && emitLength > minBulletTrailLength){
 				Globals.me.trailPool[Globals.me.trailPoolIndex].Place(tPos, transform.parent.position + emitDir * emitLength);
 				Globals.me.trailPoolIndex++;
-				if(Globals.me.trailPoolIndex>=100){
+				if(Globals.me.trailPoolIndex>=Globals.trailPoolSize){
 					Globals.me.trailPoolIndex = 0;
 				}
 			}
@@ -278,7 +278,7 @@ public class Gun : MonoBehaviour{
 				if(shellPrefab==Globals.me.shellPrefab){
 					Globals.me.shellPool[Globals.me.shellPoolIndex].Place(transform.TransformPoint(shellPos), transform.rotation, sForce);
 					Globals.me.shellPoolIndex++;
-					if(Globals.me.shellPoolIndex>=300){
+					if(Globals.me.shellPoolIndex>=Globals.shellPoolSize){
 						Globals.me.shellPoolIndex = 0;
 					}
 				} else {

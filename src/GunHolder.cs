@@ -221,7 +221,7 @@ public class GunHolder : MonoBehaviour{
 
 		soldier.CheckLaser();
 
-		gun.delay = 0.5f;
+		gun.delay = switchDuration;
 
 		if(Soldier.localPlayerNum < 2){
 			if(Soldier.mainPlayer==soldier){
@@ -270,7 +270,7 @@ public class GunHolder : MonoBehaviour{
 
 		soldier.CheckLaser();
 
-		gun.delay = 0.5f;
+		gun.delay = switchDuration;
 
 		if(Soldier.localPlayerNum < 2){
 			if(Soldier.mainPlayer==soldier){

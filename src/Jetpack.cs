@@ -23,7 +23,7 @@ public class Jetpack : MonoBehaviour {
 
 	void Awake(){
 		prt = transform.GetChild(0).GetComponent<ParticleSystem>();
-		layermask = (1<<8);
+		layermask = (1<<Globals.blockLayer);
 		fuel = fuelMax;
 	}
 	

@@ -29,8 +29,8 @@ public class MainMenu : MonoBehaviour {
 	public GameObject[] pconfigs;
 	public InputField[] pname2d;
 	public InputField pname3d;
-	public Transform[] pteam2d = new Transform[4];
-	private MenuCheckbox[][] pteamCheckbox2d = new MenuCheckbox[4][];
+	public Transform[] pteam2d = new Transform[Options.maxLocalPlayers];
+	private MenuCheckbox[][] pteamCheckbox2d = new MenuCheckbox[Options.maxLocalPlayers][];
 	public GameObject pteamsDialog;
 	public GameObject pteamsButton;
 	private float pteamsDefHeight;
@@ -52,9 +52,9 @@ public class MainMenu : MonoBehaviour {
 	public static int playBotDiff = 0;
 	public static int playPlayerCount = 0;
 	public static bool playP1controls = true;
-	public static string[] playPlayerNames = new string[4];
+	public static string[] playPlayerNames = new string[Options.maxLocalPlayers];
 	public static string playPlayerName = "Player";
-	public static int[] playPlayerTeams = new int[4];
+	public static int[] playPlayerTeams = new int[Options.maxLocalPlayers];
 	public static bool playReady = false;
 
 	void Awake(){
@@ -140,7 +140,7 @@ public class MainMenu : MonoBehaviour {
 			for(int i=0; i<modeCheckbox2d.Length; i++){
 				modeCheckbox2d[i].setChecked(i==mode, false);
 			}
-			pteamsButton.SetActive(mode==1);
+			pteamsButton.SetActive(mode==(int)Batcher.GameMode.Teams);
 		}
 		playMode = mode;
 	}
@@ -170,7 +170,7 @@ public class MainMenu : MonoBehaviour {
 		var pname = pname3d;
 		if(i>=0) pname = pname2d[i];
 		string n = pname.text;
-		if(n.Length>13) n = n.Substring(0, 13);
+		if(n.Length>Soldier.maxUsernameLength) n = n.Substring(0, Soldier.maxUsernameLength);
 		n = Regex.Replace(n, "[^\\w_ +\\-.,!@#$%^&*();|\"':/?=]", string.Empty);
 		pname.text = n;
 	}
@@ -296,7 +296,7 @@ public class MainMenu : MonoBehaviour {
 	}
 
 	public void ChoseMapedit(){
-		Globals.mode = 0;
+		Globals.mode = GameMode.Edit;
 		Music.targetVol = 0f;
 		AIOutliner.ClearWaypoints();
 		AIOutliner.densityOfWaypoints = -1;

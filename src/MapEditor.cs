@@ -414,7 +414,7 @@ public class MapEditor : MonoBehaviour {
 		RaycastHit hit;
 		Ray ray = ccam.ScreenPointToRay(Input.mousePosition);
 		int defmask = (1<<14);
-		if(lockPointerY) defmask = (1<<8);
+		if(lockPointerY) defmask = (1<<Globals.blockLayer);
 
 		bool pointerNotHit = false;
 		if(Physics.Raycast(ray, out hit, Mathf.Infinity, defmask)) {
@@ -567,7 +567,7 @@ public class MapEditor : MonoBehaviour {
 				MapObject hitObject = null;
 				deleterTr.anchoredPosition = (Vector2)Input.mousePosition + deleterCursorOffset;
 
-				if(Physics.Raycast(ray, out hit, Mathf.Infinity, 1<<15)) {	// objects
+				if(Physics.Raycast(ray, out hit, Mathf.Infinity, 1<<Globals.mapObjectLayer)) {	// objects
 					hitObject = hit.transform.GetComponent<MapObject>();
 
 					if(!hitObject) {

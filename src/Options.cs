@@ -182,7 +182,7 @@ public class Options : MonoBehaviour
 						case "lastplaytime":
 							ti = lastTimeLim;
 							int.TryParse(reader.GetAttribute("value"), out ti);
-							lastTimeLim = Mathf.Clamp(ti, 1, 60);
+							lastTimeLim = Mathf.Clamp(ti, MainMenu.playTimeMin, MainMenu.playTimeMax);
 							break;
 						case "lastbotcount":
 							ti = lastBotCount;
@@ -205,7 +205,7 @@ public class Options : MonoBehaviour
 						case "lastplaytime2d":
 							ti = lastTimeLim2d;
 							int.TryParse(reader.GetAttribute("value"), out ti);
-							lastTimeLim2d = Mathf.Clamp(ti, 1, 60);
+							lastTimeLim2d = Mathf.Clamp(ti, MainMenu.playTimeMin, MainMenu.playTimeMax);
 							break;
 						case "lastbotcount2d":
 							ti = lastBotCount2d;

@@ -77,7 +77,7 @@ public class PauseMenu : MonoBehaviour
 	{
 		if (inEditor || Globals.mode == -1)
 			txt.text = prompts[0];
-		else if (Globals.mode == 0)
+		else if (Globals.mode == GameMode.Edit)
 			txt.text = prompts[1];
 		else if (Globals.mode == 1)
 			txt.text = prompts[2];
@@ -99,11 +99,11 @@ public class PauseMenu : MonoBehaviour
 			{
 				Debug.Log("Quit.");
 				Application.Quit();
-			} else if (Globals.mode == 0 && !inEditor) {
+			} else if (Globals.mode == GameMode.Edit && !inEditor) {
 				//quick test
 				MapEditor.me.requestToggleMapedit(1);
 			} else {
-				if (Globals.mode == 0 && inEditor)
+				if (Globals.mode == GameMode.Edit && inEditor)
 					MapEditor.me.requestToggleMapedit(0);
 				MapEditor.editing = false;	// also when the map has no spawn point to leave for
 

@@ -14,7 +14,7 @@ public class Pickup : MonoBehaviour {
 	// 1 health, 2 jetpack, 3 gun
 	public float rechargeTime = 20;
 	public GameObject fromPrefab;
-	private float[] recharger = new float[4];  // remaining recharge time for each player
+	private float[] recharger = new float[Options.maxLocalPlayers];  // remaining recharge time for each player
 	public Material matEnabled;
 	public Material matDisabled;
 	public Renderer rndr;
@@ -127,7 +127,7 @@ public class Pickup : MonoBehaviour {
 				}
 			}
 		}
-		for (int i = 0; i < 4; i ++) {
+		for (int i = 0; i < Options.maxLocalPlayers; i ++) {
 			if (recharger[i] > 0) {
 				recharger[i] -= Time.deltaTime;
 				if (i == 0 && recharger[i] <= 0) {

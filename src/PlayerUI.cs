@@ -132,8 +132,8 @@ public class PlayerUI : MonoBehaviour {
 				}
 			}
 		}
-		boardFFA.SetActive (!Globals.paused && Globals.curGameMode == 0 && scoreOn);
-		boardTDM.SetActive (!Globals.paused && Globals.curGameMode == 1 && scoreOn);
+		boardFFA.SetActive (!Globals.paused && Globals.curGameMode == (int)Batcher.GameMode.FFA && scoreOn);
+		boardTDM.SetActive (!Globals.paused && Globals.curGameMode == (int)Batcher.GameMode.Teams && scoreOn);
 
 		if (Globals.paused) {
 			return;
@@ -186,7 +186,7 @@ public class PlayerUI : MonoBehaviour {
 			if (Soldier.mainPlayer.con.jetpack) {
 				jetbarGo.SetActive(true);
 				scale = Vector3.one;
-				scale.x = Soldier.mainPlayer.con.jetpack.fuel / 7f;
+				scale.x = Soldier.mainPlayer.con.jetpack.fuel / Jetpack.fuelMax;
 				jetbar.localScale = scale;
 			} else {
 				jetbarGo.SetActive(false);
@@ -234,7 +234,7 @@ public class PlayerUI : MonoBehaviour {
 				if (Soldier.localPlayer[i].con.jetpack) {
 					mpjetbarGo[i].SetActive(true);
 					scale = Vector3.one;
-					scale.x = Soldier.localPlayer[i].con.jetpack.fuel / 7f;
+					scale.x = Soldier.localPlayer[i].con.jetpack.fuel / Jetpack.fuelMax;
 					mpjetbar[i].localScale = scale;
 				}
 				else {
@@ -324,7 +324,7 @@ public class PlayerUI : MonoBehaviour {
 			FitRectForPlayer (me.notifierMp[i].GetComponent <RectTransform> (), i);
 		}
 
-		if (Globals.curGameMode == 0) {
+		if (Globals.curGameMode == (int)Batcher.GameMode.FFA) {
 			me.scoreDef.SetActive (false);
 			for (int i = 0; i < Soldier.localPlayerNum; i++) {
 				me.scoreMp [i].SetActive (true);

@@ -2,7 +2,7 @@ using UnityEngine;
 
 public class Rocket : MonoBehaviour {
 
-	public const int hitmaskLayer = 9;
+	public const int hitmaskLayer = Globals.hitmaskLayer;
 
 	public bool flying;
 	private bool blown;

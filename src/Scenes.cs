@@ -45,10 +45,10 @@ public static partial class Scenes {
 
 	/// <summary>Registers the scenes and the project settings, and starts on Loading.</summary>
 	public static void Start() {
-		LayerMask.Names[8] = "Block";
-		LayerMask.Names[9] = "Hitmask";
+		LayerMask.Names[Globals.blockLayer] = "Block";
+		LayerMask.Names[Globals.hitmaskLayer] = "Hitmask";
 		LayerMask.Names[14] = "EditorGrid";
-		LayerMask.Names[15] = "MapObject";
+		LayerMask.Names[Globals.mapObjectLayer] = "MapObject";
 		Input.KeyAxes["Horizontal"] = new[] { new[] { "a", "left" }, new[] { "d", "right" } };
 		Input.KeyAxes["Vertical"] = new[] { new[] { "s", "down" }, new[] { "w", "up" } };
 		string[][] buttons = {

@@ -66,7 +66,7 @@ public static partial class Scenes {
 		// the blocks and the editor's looks for them
 		me.defMaterial = blankMaterial;
 		me.transpMaterial = EditorMat("Block Transparent", new Color(1, 1, 1, 0.25f));
-		me.defLayer = 8;
+		me.defLayer = Globals.blockLayer;
 		me.transpLayer = 2;	// "Ignore Raycast": see-through blocks are not hit
 		me.blockPrefab = BlockPrefab();
 
@@ -212,7 +212,7 @@ public static partial class Scenes {
 	// The block: layer 8, a box collider and its six faces in the order of Block.facepos.
 	static GameObject BlockPrefab() {
 		GameObject b = Prefab("Block", typeof(MeshFilter), typeof(MeshRenderer), typeof(BoxCollider), typeof(Block));
-		b.layer = 8;
+		b.layer = Globals.blockLayer;
 		b.GetComponent<MeshFilter>().sharedMesh = blockMesh;
 		b.GetComponent<MeshRenderer>().sharedMaterial = blankMaterial;
 		string[] faces = { "Zpos", "Zneg", "Ypos", "Yneg", "Xpos", "Xneg" };
@@ -226,7 +226,7 @@ public static partial class Scenes {
 
 	// A map object: layer 15, a trigger the deleter's ray hits, MapObject.
 	static GameObject MapObj(GameObject go) {
-		go.layer = 15;
+		go.layer = Globals.mapObjectLayer;
 		go.AddComponent<BoxCollider>().isTrigger = true;
 		go.AddComponent<MapObject>();
 		return go;
@@ -240,7 +240,7 @@ public static partial class Scenes {
 		p.matDisabled = used;
 		if (action != 3) {
 			GameObject m = Model("model", go.transform);
-			m.layer = 15;
+			m.layer = Globals.mapObjectLayer;
 			m.transform.localScale = Vector3.one * 0.8f;
 			m.GetComponent<MeshRenderer>().sharedMaterial = EditorMat(name, c);
 		}

@@ -72,12 +72,12 @@ public static partial class Scenes {
 		mm.botDiff2d = Slide("Difficulty", s2, 0, AIAimer.diffDutyCycles.Length - 1, 0, v => mm.ChoseDiff(), 200, -10);
 		mm.botDiff2d.wholeNumbers = true;
 		mm.botDiffText2d = Label("DifficultyValue", s2, "1", 330, -10, 40);
-		mm.playersButton2d = new Button[4];
-		mm.pconfigs = new GameObject[4];
-		mm.pname2d = new InputField[4];
+		mm.playersButton2d = new Button[Options.maxLocalPlayers];
+		mm.pconfigs = new GameObject[Options.maxLocalPlayers];
+		mm.pname2d = new InputField[Options.maxLocalPlayers];
 		Button start2 = Btn("Start", s2, "Start", mm.ChoseStart, 220, -240);
 		JoypadConfig jc = joypadConfig;
-		for (int i = 0; i < 4; i++) {
+		for (int i = 0; i < Options.maxLocalPlayers; i++) {
 			int p = i, n = i + 1;
 			Button pb = Btn("Players" + n, s2, n.ToString(), () => mm.ChosePlayers(n), 130 + 60 * i, -50, 50);
 			Panel("select", pb.transform, 0, -18, 50, 4).SetActive(i == 0);
@@ -91,8 +91,8 @@ public static partial class Scenes {
 		p2.SetActive(false);
 
 		// Teams dialog: a row per player with its blue and red boxes
-		GameObject td = Panel("TeamsDialog", t, 120, 0, 300, 60 + 30 * 4);
-		for (int i = 0; i < 4; i++) {
+		GameObject td = Panel("TeamsDialog", t, 120, 0, 300, 60 + 30 * Options.maxLocalPlayers);
+		for (int i = 0; i < Options.maxLocalPlayers; i++) {
 			int p = i;
 			Transform row = UI("P" + (i + 1), td.transform, new Vector2(0.5f, 1f), new Vector2(0.5f, 1f), new Vector2(0, -30 - 30 * i), new Vector2(280, 30)).transform;
 			Label("Label", row, "Player " + (i + 1), -90, 0, 100);

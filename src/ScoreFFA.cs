@@ -26,7 +26,7 @@ public class ScoreFFA : MonoBehaviour {
 	}
 
 	void Update() {
-		if (Globals.curGameMode == 1) {
+		if (Globals.curGameMode == (int)Batcher.GameMode.Teams) {
 			otherBoard.SetActive(true);
 			gameObject.SetActive(false);
 		}

@@ -44,7 +44,7 @@ public class ScoreTDM : MonoBehaviour {
 	}
 
 	void Update() {
-		if (Globals.curGameMode == 0) {
+		if (Globals.curGameMode == (int)Batcher.GameMode.FFA) {
 			otherBoard.SetActive(true);
 			gameObject.SetActive(false);
 		}

@@ -511,7 +511,7 @@ public class Soldier : MonoBehaviour
 	{
 		if (con.jetpack)
 		{
-			con.jetpack.fuel = 7;
+			con.jetpack.fuel = Jetpack.fuelMax;
 		}
 		else
 		{

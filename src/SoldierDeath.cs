@@ -506,7 +506,7 @@ public class SoldierDeath : MonoBehaviour {
 		soldier.head.inPlace = false;
 
 		soldier.hasHead = false;
-		soldier.headBlockTimer = 0.7f;
+		soldier.headBlockTimer = Soldier.headBlockDuration;
 
 		soldier.lastDecapFrom = from;
 	}
