@@ -103,7 +103,7 @@ public class AIAimer : MonoBehaviour
             offsetTimer = Random.Range(offsetChangeMin, offsetChangeMax);
             offset = Random.onUnitSphere;
         }
-        bool moved = false;
+        bool targetInSight = false;
         float curTargetDistance = 0;
         if (persist > 0)
             persist -= Time.deltaTime;
@@ -112,14 +112,14 @@ public class AIAimer : MonoBehaviour
         if (curTarget)
         {
             curTargetDistance = (curTarget.transform.position - shoulders.position).magnitude;
-            moved = AIController.LOS(shoulders.position, curTarget.transform.position + aimOffset);
+            targetInSight = AIController.LOS(shoulders.position, curTarget.transform.position + aimOffset);
             Vector3 aimAt = curTarget.getGhostPosCompensated(perceptionLag) + aimOffset;
             float inacc = inaccOffset;
             if (gunholder.activeGun && gunholder.activeGun.GetComponent<GunScope>())
                 inacc *= scopeAimImprovement;
             aimAt += inacc * curTargetDistance * offset;
             look.AimTo(aimAt, turnSpeedFast * Time.deltaTime);
-            if (moved && curTarget.death.invincible <= 0)
+            if (targetInSight && curTarget.death.invincible <= 0)
             {
                 float angle = Vector3.Angle(shoulders.forward, aimAt - shoulders.position);
                 if (angle < 5)
@@ -149,7 +149,7 @@ public class AIAimer : MonoBehaviour
         }
         if (healthprev > soldier.health || healthhelmprev > soldier.helmHealth)
         {
-            if (!curTarget || !moved)
+            if (!curTarget || !targetInSight)
             {
                 Soldier attacker = soldier.lastHitFrom;
                 if (attacker && attacker != soldier)
@@ -180,11 +180,11 @@ public class AIAimer : MonoBehaviour
             if (curCheck >= Soldier.list.Count)
                 curCheck = 0;
             Soldier s = Soldier.list[curCheck];
-            if (s == soldier || s.deadState || (moved && s == curTarget))
+            if (s == soldier || s.deadState || (targetInSight && s == curTarget))
                 continue;
             if (s.team == 0 || s.team != soldier.team)
             {
-                if (moved)
+                if (targetInSight)
                 {
                     if ((s.transform.position - shoulders.position).magnitude > curTargetDistance * distanceFactorToSwitch)
                         continue;
@@ -205,7 +205,7 @@ public class AIAimer : MonoBehaviour
                 }
                 curTarget = s;
                 curTargetLinger = 0;
-                moved = true;
+                targetInSight = true;
                 curTargetDistance = (s.transform.position - shoulders.position).magnitude;
             }
             else

@@ -38,7 +38,7 @@ public class AIController : MonoBehaviour {
     private int scannerLast;
     private List<int> passedPoints = new List<int>();
     private List<int> follow = new List<int>();
-    private List<int> parser = new List<int>();
+    private List<int> candidates = new List<int>();
     
     private bool scanning;
     private int scanSteps; // performance
@@ -163,17 +163,17 @@ public class AIController : MonoBehaviour {
                     else
                     {
 
-                        parser.Clear();
+                        candidates.Clear();
                         foreach (int o in AIOutliner.paths[last])
                             if (!passedPoints.Contains(o))
-                                parser.Add(o);
-                        if (parser.Count == 0)
+                                candidates.Add(o);
+                        if (candidates.Count == 0)
                         {
                             scannerDeadend[i] = true;
                             continue;
                         }
                         int loopCounter = 0;
-                        while (parser.Count > 1)
+                        while (candidates.Count > 1)
                         {
                             loopCounter++;
                             if (loopCounter > scannerCount)
@@ -187,10 +187,10 @@ public class AIController : MonoBehaviour {
                                 {
                                     scannerActive[n] = true;
                                     scanner[n].AddRange(scanner[i]);
-                                    int random = Random.Range(0, parser.Count);
-                                    scanner[n].Add(parser[random]);
-                                    passedPoints.Add(parser[random]);
-                                    parser.RemoveAt(random);
+                                    int random = Random.Range(0, candidates.Count);
+                                    scanner[n].Add(candidates[random]);
+                                    passedPoints.Add(candidates[random]);
+                                    candidates.RemoveAt(random);
                                     foundScanner = true;
                                     break;
                                 }
@@ -204,9 +204,9 @@ public class AIController : MonoBehaviour {
                                 }
                             }
                         }
-                        scanner[i].Add(parser[0]);
-                        passedPoints.Add(parser[0]);
-                        parser.Clear();
+                        scanner[i].Add(candidates[0]);
+                        passedPoints.Add(candidates[0]);
+                        candidates.Clear();
                         if (scanAgain)
                             break;
                     }
@@ -291,7 +291,7 @@ public class AIController : MonoBehaviour {
             targetdir = Vector3.ProjectOnPlane(targetdir, hit.normal);
         moveTo = targetdir;
 
-        Vector2 dir2dir = Vector2.zero;
+        Vector2 inputDir = Vector2.zero;
 
         if (!Globals.is2D)
         {
@@ -299,14 +299,14 @@ public class AIController : MonoBehaviour {
             Vector3 targetangle = Quaternion.LookRotation(targetdir).eulerAngles;
 
             float lookDif = MouseLook.angle_difference(targetangle.y, forwardangle.y);
-            dir2dir = Quaternion.Euler(0, 0, -lookDif) * Vector2.up;
+            inputDir = Quaternion.Euler(0, 0, -lookDif) * Vector2.up;
         }
         else
         {
-            dir2dir.x = Mathf.Sign(targetdir.x);
+            inputDir.x = Mathf.Sign(targetdir.x);
         }
 
-        con.m_Input = Vector2.MoveTowards(con.m_Input, dir2dir, walkAdjustSpeed * Time.deltaTime);
+        con.m_Input = Vector2.MoveTowards(con.m_Input, inputDir, walkAdjustSpeed * Time.deltaTime);
 
         if (!con.m_Jump && targetdir2dxz.magnitude > -targetdir.y * 2)
         {

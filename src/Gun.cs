@@ -197,7 +197,7 @@ public class Gun : MonoBehaviour{
 		bCol.enabled = false;
 
 
-		GameObject newb;
+		GameObject go;
 		RaycastHit hit;
 
 		Vector3 tPos = Vector3.zero;
@@ -216,10 +216,10 @@ public class Gun : MonoBehaviour{
 			if(Globals.is2D){ emitDir.z=0; }
 			if(Physics.Raycast(transform.parent.position, emitDir, out hit, range, layermask)){
 				emitLength = hit.distance;
-				newb = hit.collider.gameObject;
-				if(newb.layer == hitmaskLayer){
-					Soldier target = newb.transform.parent.GetComponent<Soldier>();
-					Vector3 hitPos = newb.transform.InverseTransformPoint(hit.point);
+				go = hit.collider.gameObject;
+				if(go.layer == hitmaskLayer){
+					Soldier target = go.transform.parent.GetComponent<Soldier>();
+					Vector3 hitPos = go.transform.InverseTransformPoint(hit.point);
 					target.lastHitFrom = soldier;
 					target.lastHitType = Soldier.hitType.BULLET;
 					if(soldier.isPlayer){
@@ -282,11 +282,11 @@ public class Gun : MonoBehaviour{
 						Globals.me.shellPoolIndex = 0;
 					}
 				} else {
-					newb = Instantiate(shellPrefab, transform.TransformPoint(shellPos), transform.rotation);
-					Rigidbody rb = newb.GetComponent<Rigidbody>();
+					go = Instantiate(shellPrefab, transform.TransformPoint(shellPos), transform.rotation);
+					Rigidbody rb = go.GetComponent<Rigidbody>();
 					rb.AddForceAtPosition(sForce, rb.transform.position+1f*Random.onUnitSphere, ForceMode.Impulse);	// A BIT of random torque
 					if(Options.shells == 1){
-						MeshRenderer shellMR = newb.GetComponent<MeshRenderer>();
+						MeshRenderer shellMR = go.GetComponent<MeshRenderer>();
 						shellMR.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 					}
 				}

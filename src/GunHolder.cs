@@ -102,18 +102,18 @@ public class GunHolder : MonoBehaviour{
 			switchGun = false;
 		}
 
-		Gun newGun = gunPrefab.GetComponent<Gun>();
+		Gun prefabGun = gunPrefab.GetComponent<Gun>();
 		GameObject newGo;
 
 		// reload gun if already got
 		foreach(GameObject go in inventory){
 			if(!go){ continue; }
 			Gun checkGun = go.GetComponent<Gun>();
-			if(checkGun.title.Equals(newGun.title)){
-				if(newGun.clips == -1){
+			if(checkGun.title.Equals(prefabGun.title)){
+				if(prefabGun.clips == -1){
 					checkGun.clips = -1;
 				} else if(checkGun.clips != -1){
-					checkGun.clips += newGun.clips + 1;
+					checkGun.clips += prefabGun.clips + 1;
 				}
 
 				if(switchGun && activeGun!=go){
@@ -145,10 +145,10 @@ public class GunHolder : MonoBehaviour{
 		newGo.name = gunPrefab.name;
 		newGo.transform.parent = transform;
 	
-		Gun newGun2 = newGo.GetComponent<Gun>();
-		newGun2.enabled = true;
-		newGun2.soldier = soldier;
-		newGun2.Init();
+		Gun newGun = newGo.GetComponent<Gun>();
+		newGun.enabled = true;
+		newGun.soldier = soldier;
+		newGun.Init();
 
 		GunScope newScope = newGo.GetComponent<GunScope>();
 		if(newScope){
@@ -180,12 +180,12 @@ public class GunHolder : MonoBehaviour{
 
 		if(Soldier.localPlayerNum < 2){
 			if(soldier==Soldier.mainPlayer){
-				newGun2.gunPanel = PlayerUI.CreateGunPanel(newGun2, -1);
+				newGun.gunPanel = PlayerUI.CreateGunPanel(newGun, -1);
 				PlayerUI.RefreshOrder();
 			}
 		} else {
 			if(soldier.playerInd>=0){
-				newGun2.gunPanel = PlayerUI.CreateGunPanel(newGun2, soldier.playerInd);
+				newGun.gunPanel = PlayerUI.CreateGunPanel(newGun, soldier.playerInd);
 				PlayerUI.mpRefreshOrder(soldier.playerInd);
 			}
 		}

@@ -56,12 +56,12 @@ public class Pickup : MonoBehaviour {
 		}
 		if (action == 3 && myobj) {
 			myobj.localPosition = Vector3.zero;
-			Gun gg = myobj.GetComponent<Gun>();
-			matDisabled = gg.transparentMat;
-			gg.enabled = false;
-			GunScope gc = myobj.GetComponent<GunScope>();
-			if (gc) {
-				gc.enabled = false;
+			Gun gun = myobj.GetComponent<Gun>();
+			matDisabled = gun.transparentMat;
+			gun.enabled = false;
+			GunScope scope = myobj.GetComponent<GunScope>();
+			if (scope) {
+				scope.enabled = false;
 			}
 		}
 	}
@@ -185,9 +185,9 @@ public class Pickup : MonoBehaviour {
 			user.health = 1;
 			user.death.RegainHead(false);
 			if (user.isPlayer) {
-				AudioSource sps = user.mysc.cam.GetComponent<AudioSource>();
-				sps.clip = Globals.me.healthSound;
-				sps.Play();
+				AudioSource camAudio = user.mysc.cam.GetComponent<AudioSource>();
+				camAudio.clip = Globals.me.healthSound;
+				camAudio.Play();
 			}
 		}
 		if (action == 2) {
@@ -196,12 +196,12 @@ public class Pickup : MonoBehaviour {
 		}
 		if (action == 3) {
 			// new gun
-			bool enabled = rndr.sharedMaterial == matDisabled;
-			if (enabled) {
+			bool showsDisabledMat = rndr.sharedMaterial == matDisabled;
+			if (showsDisabledMat) {
 				rndr.sharedMaterial = matEnabled;
 			}
 			user.gunholder.Equip(myobj.gameObject);
-			if (enabled) {
+			if (showsDisabledMat) {
 				rndr.sharedMaterial = matDisabled;
 			}
 			user.au.Stop();
