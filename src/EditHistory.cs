@@ -92,7 +92,7 @@ public class EditHistory : MonoBehaviour
 			if (act.action == EditAction.ActionType.AddCube)
 			{
 				// delete cube
-				bool del = true;
+				bool notFound = true;
 				
 				foreach (Block cube in Block.list)
 				{
@@ -102,12 +102,12 @@ public class EditHistory : MonoBehaviour
 					if (v1 == act.pStart && v2 == act.pEnd)
 					{
 						Destroy(ct.gameObject);
-						del = false;
+						notFound = false;
 						break;
 					}
 				}
 				
-				if (del)
+				if (notFound)
 					err = true;
 			}
 			
@@ -122,7 +122,7 @@ public class EditHistory : MonoBehaviour
 			if (act.action == EditAction.ActionType.ChooseCube)
 			{
 				// undo choose
-				bool moved = true;
+				bool notFound = true;
 				
 				foreach (Block cube in Block.list)
 				{
@@ -133,12 +133,12 @@ public class EditHistory : MonoBehaviour
 					{
 						ct.position = (act.pStart+act.pEnd)*0.5f;
 						cube.resize(act.pEnd-act.pStart);
-						moved = false;
+						notFound = false;
 						break;
 					}
 				}
 				
-				if (moved)
+				if (notFound)
 					err = true;
 			}
 			
@@ -155,7 +155,7 @@ public class EditHistory : MonoBehaviour
 			if (act.action == EditAction.ActionType.AddObj)
 			{
 				// delete obj
-				bool del = true;
+				bool notFound = true;
 				
 				foreach (MapObject mobj in MapObject.list)
 				{
@@ -163,12 +163,12 @@ public class EditHistory : MonoBehaviour
 					if (v1 == act.pStart && mobj.name.Equals(goname))
 					{
 						Destroy(mobj.gameObject);
-						del = false;
+						notFound = false;
 						break;
 					}
 				}
 				
-				if (del)
+				if (notFound)
 					err = true;
 			}
 			
@@ -177,15 +177,15 @@ public class EditHistory : MonoBehaviour
 				// undelete obj
 				if (act.kind >= 0 && act.kind < EditMode.me.availableObjects.Count)
 				{
-					GameObject newCube = Instantiate(EditMode.me.availableObjects[act.kind], act.pStart, Quaternion.identity);
-					newCube.name = EditMode.me.availableObjects[act.kind].name;
+					GameObject newObj = Instantiate(EditMode.me.availableObjects[act.kind], act.pStart, Quaternion.identity);
+					newObj.name = EditMode.me.availableObjects[act.kind].name;
 				}
 			}
 			
 			if (act.action == EditAction.ActionType.ChooseObj)
 			{
 				// undo choose
-				bool moved = true;
+				bool notFound = true;
 				
 				foreach (MapObject mobj in MapObject.list)
 				{
@@ -193,12 +193,12 @@ public class EditHistory : MonoBehaviour
 					if (mobj.transform.position == csb && newInd == cskind)
 					{
 						mobj.transform.position = act.pStart;
-						moved = false;
+						notFound = false;
 						break;
 					}
 				}
 				
-				if (moved)
+				if (notFound)
 					err = true;
 			}
 			
@@ -249,7 +249,7 @@ public class EditHistory : MonoBehaviour
 			if (act.action == EditAction.ActionType.DelCube)
 			{
 				// redo deleting cube
-				bool del = true;
+				bool notFound = true;
 				
 				foreach (Block cube in Block.list)
 				{
@@ -259,12 +259,12 @@ public class EditHistory : MonoBehaviour
 					if (v1 == act.pStart && v2 == act.pEnd)
 					{
 						Destroy(ct.gameObject);
-						del = false;
+						notFound = false;
 						break;
 					}
 				}
 				
-				if (del)
+				if (notFound)
 					err = true;
 			}
 			
@@ -277,7 +277,7 @@ public class EditHistory : MonoBehaviour
 			if (act.action == EditAction.ActionType.ModCube)
 			{
 				// redo choose
-				bool moved = true;
+				bool notFound = true;
 				
 				foreach (Block cube in Block.list)
 				{
@@ -288,12 +288,12 @@ public class EditHistory : MonoBehaviour
 					{
 						ct.position = (act.pStart+act.pEnd)*0.5f;
 						cube.resize(act.pEnd-act.pStart);
-						moved = false;
+						notFound = false;
 						break;
 					}
 				}
 				
-				if (moved)
+				if (notFound)
 					err = true;
 			}
 			
@@ -306,15 +306,15 @@ public class EditHistory : MonoBehaviour
 				// redo adding obj
 				if (act.kind >= 0 && act.kind < EditMode.me.availableObjects.Count)
 				{
-					GameObject newCube = Instantiate(EditMode.me.availableObjects[act.kind], act.pStart, Quaternion.identity);
-					newCube.name = EditMode.me.availableObjects[act.kind].name;
+					GameObject newObj = Instantiate(EditMode.me.availableObjects[act.kind], act.pStart, Quaternion.identity);
+					newObj.name = EditMode.me.availableObjects[act.kind].name;
 				}
 			}
 			
 			if (act.action == EditAction.ActionType.DelObj)
 			{
 				// redo deleting obj
-				bool del = true;
+				bool notFound = true;
 				
 				foreach (MapObject mobj in MapObject.list)
 				{
@@ -322,12 +322,12 @@ public class EditHistory : MonoBehaviour
 					if (v1 == act.pStart && mobj.name.Equals(goname))
 					{
 						Destroy(mobj.gameObject);
-						del = false;
+						notFound = false;
 						break;
 					}
 				}
 				
-				if (del)
+				if (notFound)
 					err = true;
 			}
 			
@@ -340,7 +340,7 @@ public class EditHistory : MonoBehaviour
 			if (act.action == EditAction.ActionType.ModObj)
 			{
 				// redo choose
-				bool moved = true;
+				bool notFound = true;
 				
 				foreach (MapObject mobj in MapObject.list)
 				{
@@ -348,12 +348,12 @@ public class EditHistory : MonoBehaviour
 					if (mobj.transform.position == csb && newInd == cskind)
 					{
 						mobj.transform.position = act.pStart;
-						moved = false;
+						notFound = false;
 						break;
 					}
 				}
 				
-				if (moved)
+				if (notFound)
 					err = true;
 			}
 		}

@@ -152,9 +152,9 @@ public class MapEditor : MonoBehaviour {
 		ccam = mycam.GetComponent<Camera>();
 		ccam2 = mycam.GetChild(0).GetComponent<Camera>();
 
-		Vector3 ee = mycam.eulerAngles;
-		xturn = ee.y;
-		yturn = ee.x;
+		Vector3 euler = mycam.eulerAngles;
+		xturn = euler.y;
+		yturn = euler.x;
 		zoomTrue = ccam.orthographicSize / camSizeFactor * 2f;	// idk why this is off by 2.0f so just compensate
 		zoomSmooth = zoomTrue;
 		altitude = transform.position.y;
@@ -237,7 +237,7 @@ public class MapEditor : MonoBehaviour {
 			}
 		}
 
-		bool tempp = Clipboard.me.gameObject.activeSelf;
+		bool pasting = Clipboard.me.gameObject.activeSelf;
 
 /// Panning
 		Vector3 pan;
@@ -472,7 +472,7 @@ public class MapEditor : MonoBehaviour {
 		if(EditMode.mode != 3) {
 			if(pointerObjectGhost) pointerObjectGhost.SetActive(false);
 
-			if(curAction == 0 && !tempp && Input.GetMouseButtonDown(0) && !mouseOverToolbox() && !dialogOpen) {
+			if(curAction == 0 && !pasting && Input.GetMouseButtonDown(0) && !mouseOverToolbox() && !dialogOpen) {
 				curAction = 1;
 				region.gameObject.SetActive(true);
 				regionMat.color = regionCol[EditMode.mode];
@@ -526,7 +526,7 @@ public class MapEditor : MonoBehaviour {
 			curAction = 0;
 			region.gameObject.SetActive(false);
 
- 			if(!tempp && pointer.gameObject.activeSelf && Input.GetMouseButtonDown(0) && !mouseOverToolbox() && !dialogOpen) {
+ 			if(!pasting && pointer.gameObject.activeSelf && Input.GetMouseButtonDown(0) && !mouseOverToolbox() && !dialogOpen) {
 				if(Ctrl()) {
 					EditHistory.StartStep("Erase");
 					Erase(pointer.position, pointer.position, 0, false);
@@ -582,7 +582,7 @@ public class MapEditor : MonoBehaviour {
 				if(!hitObject) {
 					deleterText.text = "Delete";
 				}
-				else if(!tempp && Input.GetMouseButtonDown(0) && !mouseOverToolbox() && !dialogOpen) {
+				else if(!pasting && Input.GetMouseButtonDown(0) && !mouseOverToolbox() && !dialogOpen) {
 					EditHistory.StartStep("Erase");
 					Erase(hitObject.transform.position, hitObject.transform.position, 0, false);
 					EditHistory.EndStep();
@@ -607,14 +607,14 @@ public class MapEditor : MonoBehaviour {
 				}
 			}
 
-			if(tempp && Input.GetMouseButtonUp(0) && !mouseOverToolbox()) {
+			if(pasting && Input.GetMouseButtonUp(0) && !mouseOverToolbox()) {
 				Clipboard.EndPaste();
 				EditMode.Cleanup();
 			}
 		}
 
 // undo / redo
-		if(curAction == 0 && !tempp && !dialogOpen && Input.GetKeyDown(KeyCode.Z) && Ctrl()) {
+		if(curAction == 0 && !pasting && !dialogOpen && Input.GetKeyDown(KeyCode.Z) && Ctrl()) {
 			if(!Shift()) {
 				HistoryAction(0);
 			}
@@ -625,7 +625,7 @@ public class MapEditor : MonoBehaviour {
 
 
 // toggle mapedit
-		if(curAction == 0 && !tempp && !dialogOpen && Input.GetKeyDown(KeyCode.P) && Ctrl()) {
+		if(curAction == 0 && !pasting && !dialogOpen && Input.GetKeyDown(KeyCode.P) && Ctrl()) {
 			if(!Shift() && !Alt()) {
 				requestToggleMapedit(0);
 			}
@@ -786,11 +786,11 @@ public class MapEditor : MonoBehaviour {
 
 	// common selection action
 	public void SelAction(int action) {
-		bool tempp = Clipboard.me.gameObject.activeSelf;
+		bool pasting = Clipboard.me.gameObject.activeSelf;
 
 		if(curAction != 0) return;
 		if(!haveSel) {
-			if(!tempp || action < 3) {
+			if(!pasting || action < 3) {
 				setMessage("<size=25>Nothing selected.</size>");
 			return;
 			}
@@ -833,7 +833,7 @@ public class MapEditor : MonoBehaviour {
 			setMessage("Rotate Z -90");
 		}
 
-		if(action != 2 && (!tempp || action < 3)) {
+		if(action != 2 && (!pasting || action < 3)) {
 			EditHistory.StartStep(msgText.text);
 		}
 
@@ -847,7 +847,7 @@ public class MapEditor : MonoBehaviour {
 			Select(selEnd, selEnd);
 		}
 		if(action > 2) {	// mirror/rotate
-			if(!tempp) {
+			if(!pasting) {
 				Clipboard.added.Clear();
 				Erase(selStart, selEnd, action, false);
 				Clipboard.added.Clear();
@@ -859,7 +859,7 @@ public class MapEditor : MonoBehaviour {
 
 		EditMode.Cleanup();
 
-		if(action != 2 && (!tempp || action < 3)) {
+		if(action != 2 && (!pasting || action < 3)) {
 			EditHistory.EndStep();
 		}
 	}
@@ -1050,10 +1050,10 @@ public class MapEditor : MonoBehaviour {
 
 		Vector3 sp1 = Vector3.Min(p1, p2);
 		Vector3 sp2 = Vector3.Max(p1, p2);
-		Vector3 spawnDiff = sp2 - sp1;
+		Vector3 size = sp2 - sp1;
 
 		// case where it's a plane/line or a point/nothing
-		if(spawnDiff.x == 0f || spawnDiff.y == 0f || spawnDiff.z == 0f) {
+		if(size.x == 0f || size.y == 0f || size.z == 0f) {
 			EditHistory.StartStep("Deselect");
 			EditHistory.StepAddAction(EditHistory.EditAction.ActionType.SetSel, p1, p2);
 			EditHistory.EndStep();
@@ -1081,9 +1081,9 @@ public class MapEditor : MonoBehaviour {
 		Vector3 sp1 = Vector3.Min(p1, p2);
 		Vector3 sp2 = Vector3.Max(p1, p2);
 
-		Vector3 spawnDiff = sp2 - sp1;
+		Vector3 size = sp2 - sp1;
 		// case where it's a plane/line or a point/nothing
-		if(spawnDiff.x == 0f || spawnDiff.y == 0f || spawnDiff.z == 0f) {
+		if(size.x == 0f || size.y == 0f || size.z == 0f) {
 			return;
 		}
 
@@ -1098,7 +1098,7 @@ public class MapEditor : MonoBehaviour {
 		EditHistory.StepAddAction(EditHistory.EditAction.ActionType.AddCube, sp1, sp2);
 
 		GameObject nc = Instantiate(blockPrefab, (sp1 + sp2) * 0.5f, Quaternion.identity);
-		nc.transform.localScale = spawnDiff;
+		nc.transform.localScale = size;
 		nc.GetComponent<Block>().Init(false);
 
 		EditHistory.EndStep();
@@ -1109,12 +1109,12 @@ public class MapEditor : MonoBehaviour {
 		Vector3 sp1 = Vector3.Min(p1, p2);
 		Vector3 sp2 = Vector3.Max(p1, p2);
 
-		Vector3 spawnDiff = sp2 - sp1;
+		Vector3 size = sp2 - sp1;
 
 		// do object code first
 		Vector3 b1, b2;
 		Transform t;
-		bool go = false;
+		bool done = false;
 		int count = 0;
 
 		Vector3 reference = (sp2 + sp1) * 0.5f;
@@ -1175,15 +1175,15 @@ public class MapEditor : MonoBehaviour {
 
 		// do block code
 		// case where it's a plane/line or a point/nothing - if no size, never erase blocks
-		if(spawnDiff.x == 0f || spawnDiff.y == 0f || spawnDiff.z == 0f) {
+		if(size.x == 0f || size.y == 0f || size.z == 0f) {
 			return;
 		}
 
 		List<Block> rotatedBlocks = new List<Block>();
 
 		if(!checkRespects || removeAffectBlocks) {
-			while(!go) {
-				go = true;
+			while(!done) {
+				done = true;
 				count += 1;
 				if(count > 500) {
 					setMessage("<size=25>Operation took too many iterations, aborted.</size>");
@@ -1232,45 +1232,45 @@ public class MapEditor : MonoBehaviour {
 								Clipboard.added.Add(b.transform);
 							}
 							if(action >= 0) {
-								go = false;
+								done = false;
 							}
 							break;
 						}
 
 						// case where region is disjoint from the box
-						if(!Intersect(t.position, t.localScale * 0.5f, (sp1 + sp2) * 0.5f, (spawnDiff * 0.5f))) {
+						if(!Intersect(t.position, t.localScale * 0.5f, (sp1 + sp2) * 0.5f, (size * 0.5f))) {
 							continue;
 						}
 
 						// case where partial corner fits
 						if(b1.x + intersectionError < sp1.x && b2.x - intersectionError > sp1.x) {
 							cut(b, sp1.x, 0);
-							go = false;
+							done = false;
 							break;
 						}
 						if(b1.x + intersectionError < sp2.x && b2.x - intersectionError > sp2.x) {
 							cut(b, sp2.x, 0);
-							go = false;
+							done = false;
 							break;
 						}
 						if(b1.y + intersectionError < sp1.y && b2.y - intersectionError > sp1.y) {
 							cut(b, sp1.y, 1);
-							go = false;
+							done = false;
 							break;
 						}
 						if(b1.y + intersectionError < sp2.y && b2.y - intersectionError > sp2.y) {
 							cut(b, sp2.y, 1);
-							go = false;
+							done = false;
 							break;
 						}
 						if(b1.z + intersectionError < sp1.z && b2.z - intersectionError > sp1.z) {
 							cut(b, sp1.z, 2);
-							go = false;
+							done = false;
 							break;
 						}
 						if(b1.z + intersectionError < sp2.z && b2.z - intersectionError > sp2.z) {
 							cut(b, sp2.z, 2);
-							go = false;
+							done = false;
 							break;
 						}
 					}
