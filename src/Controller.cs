@@ -125,9 +125,9 @@ public class Controller : MonoBehaviour
 				m_Jump = true;
 		}
 		
-		float dmm = desired_move.magnitude;
+		float moveMag = desired_move.magnitude;
 		
-		if (dmm > 0.01f)
+		if (moveMag > 0.01f)
 			sprintPrt.forward = desired_move;
 		
 		// walking backwards
@@ -190,7 +190,7 @@ public class Controller : MonoBehaviour
 			anim.sprinting = Mathf.Max(anim.sprinting - (Time.deltaTime / m_SprintDur), 0);
 		
 		// moving
-		if (dmm > 0)
+		if (moveMag > 0)
 			anim.walkBlend = Mathf.Min(anim.walkBlend + (Time.deltaTime / m_WalkDur), 1);
 		else
 			anim.walkBlend = Mathf.Max(anim.walkBlend - (Time.deltaTime / m_WalkDur), 0);
@@ -255,13 +255,13 @@ public class Controller : MonoBehaviour
 
 	private void GetInput()
 	{
-		float speed = 0;
-		float strafe = 0;
+		float hor = 0;
+		float ver = 0;
 		
 		if (standardControls)
 		{
-			speed = Input.GetAxis("Horizontal");
-			strafe = Input.GetAxis("Vertical");
+			hor = Input.GetAxis("Horizontal");
+			ver = Input.GetAxis("Vertical");
 			
 			m_Jump = Input.GetButton("Jump");
 			m_Crouch = Input.GetButton("Crouch");
@@ -294,8 +294,8 @@ public class Controller : MonoBehaviour
 		else
 		{
 			int jid = soldier.playerInd;
-			speed = Input.GetAxisRaw(JoypadConfig.axis[jid][0]) * JoypadConfig.axisFlip[jid][0];
-			strafe = Input.GetAxisRaw(JoypadConfig.axis[jid][1]) * JoypadConfig.axisFlip[jid][1];
+			hor = Input.GetAxisRaw(JoypadConfig.axis[jid][0]) * JoypadConfig.axisFlip[jid][0];
+			ver = Input.GetAxisRaw(JoypadConfig.axis[jid][1]) * JoypadConfig.axisFlip[jid][1];
 			
 			m_Jump = Input.GetKey(JoypadConfig.btn[jid][1]);
 			m_Crouch = Input.GetKey(JoypadConfig.btn[jid][2]);
@@ -324,7 +324,7 @@ public class Controller : MonoBehaviour
 			}
 		}
 		
-		m_Input = new Vector2(speed, strafe);
+		m_Input = new Vector2(hor, ver);
 		
 		// normalize input if it exceeds 1 in combined length:
 		if (m_Input.sqrMagnitude > 1)

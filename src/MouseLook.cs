@@ -163,9 +163,9 @@ public class MouseLook : MonoBehaviour {
 				// direction each step.
 				joyAimSpot = Vector3.Lerp (joyAimSpot, aim, joySensitivity);
 			}
-			float sqrMagnitude2 = joyAimSpot.sqrMagnitude;
-			if (sqrMagnitude2 > 1) {
-				joyAimSpot /= Mathf.Sqrt (sqrMagnitude2);
+			float spotSqrMagnitude = joyAimSpot.sqrMagnitude;
+			if (spotSqrMagnitude > 1) {
+				joyAimSpot /= Mathf.Sqrt (spotSqrMagnitude);
 			}
 			// A zero vector means no aim yet, so the soldier is left facing as it is.
 			if (joyAimSpot != Vector2.zero) {

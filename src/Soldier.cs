@@ -155,16 +155,16 @@ public class Soldier : MonoBehaviour
 				mainPlayer = this;
 			}
 
-			AIController pc = GetComponent<AIController>();
-			if (pc)
+			AIController ai = GetComponent<AIController>();
+			if (ai)
 			{
-				Destroy(pc);
+				Destroy(ai);
 			}
 
-			AIAimer aa = GetComponent<AIAimer>();
-			if (aa)
+			AIAimer aimer = GetComponent<AIAimer>();
+			if (aimer)
 			{
-				Destroy(aa);
+				Destroy(aimer);
 			}
 		}
 		else

@@ -299,7 +299,7 @@ public class SoldierAnim : MonoBehaviour
 
 		Vector3 v1, v2, v3; float d1; float ang;
 
-		Vector3 fullcycle = Vector3.Lerp(walkCycleCenter, crouchCycleCenter, crouching);
+		Vector3 cycleCenter = Vector3.Lerp(walkCycleCenter, crouchCycleCenter, crouching);
 		float walkrad = Mathf.Lerp(walkCycleRadius, crouchCycleRadius, crouching);
 
 		for (int leg=0; leg<2; ++leg)
@@ -309,7 +309,7 @@ public class SoldierAnim : MonoBehaviour
 			{
 				ang += 180;
 			}
-			v2 = fullcycle + Quaternion.Euler(ang, 0, 0)*Vector3.forward*walkrad;
+			v2 = cycleCenter + Quaternion.Euler(ang, 0, 0)*Vector3.forward*walkrad;
 			if (leg==1)
 			{
 				v2 = new Vector3(-v2.x, v2.y, v2.z);
@@ -322,8 +322,8 @@ public class SoldierAnim : MonoBehaviour
 			if (airBlend>0)
 			{
 				float blend = Mathf.Clamp(m_CharacterController.velocity.y/20, -1, 1);
-				Vector3 v5 = Vector3.Lerp(Globals.me.pose_fall[leg], Globals.me.pose_jump[leg], 0.5f + 0.5f*blend);
-				v2 = Vector3.Lerp(v2, v5, airBlend);
+				Vector3 airPose = Vector3.Lerp(Globals.me.pose_fall[leg], Globals.me.pose_jump[leg], 0.5f + 0.5f*blend);
+				v2 = Vector3.Lerp(v2, airPose, airBlend);
 			}
 
 			v1 = (legtr[leg].localPosition+v2) * 0.5f;

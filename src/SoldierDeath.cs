@@ -530,9 +530,9 @@ public class SoldierDeath : MonoBehaviour {
 			if(explosion > 0 || pushMag2 > 0){
 				pushLimb(rb, explosion, push);
 			}
-			AudioSource hitser = helm.GetComponent<AudioSource>();
-			hitser.pitch = Random.Range (1f/hitPitchVariation, hitPitchVariation);
-			hitser.Play();
+			AudioSource helmAudio = helm.GetComponent<AudioSource>();
+			helmAudio.pitch = Random.Range (1f/hitPitchVariation, hitPitchVariation);
+			helmAudio.Play();
 		}
 
 		soldier.hasHelm = false;

@@ -47,8 +47,8 @@ public class SoldierHead : MonoBehaviour {
 	/// nothing without a Rigidbody here.
 	/// </summary>
 	public void Duplicate() {
-		Rigidbody riggy = gameObject.GetComponent<Rigidbody>();
-		if (!riggy) {return;}
+		Rigidbody rigid = gameObject.GetComponent<Rigidbody>();
+		if (!rigid) {return;}
 		
 		GameObject newHead = Instantiate(Globals.me.defaultHead, transform.position, transform.rotation, transform.parent);
 		var sh = newHead.GetComponent<SoldierHead>();
@@ -57,7 +57,7 @@ public class SoldierHead : MonoBehaviour {
 		
 		var newRigid = newHead.gameObject.GetComponent<Rigidbody>();
 		if (!newRigid) { newRigid = newHead.gameObject.AddComponent<Rigidbody>(); }
-		newRigid.velocity = riggy.velocity;
+		newRigid.velocity = rigid.velocity;
 		SoldierAnim.ApplyColor(newHead.transform.Find("Sphere").GetComponent<MeshFilter>(), owner.team, true);
 	}
 }
