@@ -9,7 +9,7 @@ public class AIPathTester : MonoBehaviour
     public Vector3 target;
     [HideInInspector]
     public int targetInd = -1;
-    private float targetReached2;
+    private float targetReachedSqr;
     public float targetReached = 2f;
 
     private float timer;
@@ -49,7 +49,7 @@ public class AIPathTester : MonoBehaviour
         m_CharacterController = GetComponent<CharacterController>();
         colliderBase = Vector3.down * ((m_CharacterController.height - m_CharacterController.radius*2f)*0.5f);
         tillGround = m_CharacterController.height * 0.5f - m_CharacterController.center.y + 3.5f;
-        targetReached2 = targetReached * targetReached;
+        targetReachedSqr = targetReached * targetReached;
         list.Add(this);
     }
 
@@ -124,7 +124,7 @@ public class AIPathTester : MonoBehaviour
             return;
         }
 
-        if ((transform.position - target).sqrMagnitude < targetReached2)
+        if ((transform.position - target).sqrMagnitude < targetReachedSqr)
         {
             AIOutliner.pathStorage.Add(targetInd);
             AIOutliner.pathTimeStorage.Add(timer);

@@ -180,20 +180,20 @@ public class Globals : MonoBehaviour {
 		Soldier.localPlayer[0] = Soldier.mainPlayer;
 		for (int j=1;j<Soldier.localPlayerNum;j++) {
 			GameObject tmp = Instantiate(Soldier.mainPlayer.gameObject);
-			Soldier tmpscript = tmp.GetComponent<Soldier>();
-			tmpscript.playerInd=j;
-			tmpscript.con.PrepareControls();
-			Soldier.localPlayer[j] = tmpscript;
+			Soldier player = tmp.GetComponent<Soldier>();
+			player.playerInd=j;
+			player.con.PrepareControls();
+			Soldier.localPlayer[j] = player;
 			tmp.GetComponent<SoldierCamera>().Reassign();
 		}
 
 		if (is2D) {
 			for (int j=0;j<Soldier.localPlayerNum;j++) {
-				Soldier soltmp=Soldier.localPlayer[j];
-				soltmp.username=MainMenu.playPlayerNames[j];
-				if (MainMenu.playMode==(int)Batcher.GameMode.Teams) soltmp.team=MainMenu.playPlayerTeams[j];
-				soltmp.laserline.exclusiveCamera=PlayerUI.me.mpCamera[j].GetComponent<Camera>();
-				soltmp.laserline.exclusiveDecalCamera=PlayerUI.me.mpCamera[j].transform.Find("Decal Camera").GetComponent<Camera>();
+				Soldier player=Soldier.localPlayer[j];
+				player.username=MainMenu.playPlayerNames[j];
+				if (MainMenu.playMode==(int)Batcher.GameMode.Teams) player.team=MainMenu.playPlayerTeams[j];
+				player.laserline.exclusiveCamera=PlayerUI.me.mpCamera[j].GetComponent<Camera>();
+				player.laserline.exclusiveDecalCamera=PlayerUI.me.mpCamera[j].transform.Find("Decal Camera").GetComponent<Camera>();
 			}
 			if (Soldier.localPlayerNum>1) PlayerUI.InitMultiplayer();
 			if (MainMenu.playMode==(int)Batcher.GameMode.Teams) for (int j=0;j<Soldier.localPlayerNum;j++) teamcount[Soldier.localPlayer[j].team-1]++;
@@ -206,15 +206,15 @@ public class Globals : MonoBehaviour {
 		AIAimer.difficulty = MainMenu.playBotDiff;
 		for (int j=0;j<MainMenu.playBotCount;j++) {
 			GameObject tmp=Instantiate(defaultSoldier);
-			Soldier tmpscript=tmp.GetComponent<Soldier>();
-			tmpscript.isPlayer=false;
-			if (MainMenu.playMode==(int)Batcher.GameMode.FFA) tmpscript.team = 0;
+			Soldier bot=tmp.GetComponent<Soldier>();
+			bot.isPlayer=false;
+			if (MainMenu.playMode==(int)Batcher.GameMode.FFA) bot.team = 0;
 			else { //Assign teams to start with
 				if (teamcount[0] > teamcount[1]) {
-					tmpscript.team = 2;
+					bot.team = 2;
 					teamcount[1] ++;
 				} else {
-					tmpscript.team = 1;
+					bot.team = 1;
 					teamcount[0] ++;
 				}
 			}
@@ -252,9 +252,9 @@ public class Globals : MonoBehaviour {
 				Destroy(MapRepo.me.gameObject);
 				found = true;
 			} else {
-			foreach (GameObject j in dialogs) {
-				if (j.activeInHierarchy) {
-					if (!j.GetComponent<Options>()) j.SetActive(false);
+			foreach (GameObject dialog in dialogs) {
+				if (dialog.activeInHierarchy) {
+					if (!dialog.GetComponent<Options>()) dialog.SetActive(false);
 					found = true;
 					break;
 				}
@@ -311,9 +311,9 @@ public class Globals : MonoBehaviour {
 		ac.clip=me.explodeSound;
 		SoundControl.ListenAs2d(ac, 1f);
 		ac.Play();
-		SoundControl ts = a.GetComponent<SoundControl>();
-		ts.enabled = true;
-		ts.deleteOnSilence = true;
+		SoundControl soundControl = a.GetComponent<SoundControl>();
+		soundControl.enabled = true;
+		soundControl.deleteOnSilence = true;
 
 		if (damage<=0) return;
 		float sqDist,dist;
@@ -381,8 +381,8 @@ public class Globals : MonoBehaviour {
 	public static bool AreDialogsOpen() {
 		if (me.pausemenu.activeInHierarchy) return true;
 		bool found=false;
-		foreach (GameObject j in me.dialogs) {
-			if (j.activeInHierarchy) {
+		foreach (GameObject dialog in me.dialogs) {
+			if (dialog.activeInHierarchy) {
 				found = true;
 				break;
 			}

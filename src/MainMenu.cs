@@ -181,9 +181,9 @@ public class MainMenu : MonoBehaviour {
 			pteam2d[i].gameObject.SetActive(i<playPlayerCount);
 		}
 		var rt = pteamsDialog.GetComponent<RectTransform>();
-		var vv = rt.sizeDelta;
-		vv.y = pteamsDefHeight - 30 * (pteam2d.Length - playPlayerCount);
-		rt.sizeDelta = vv;
+		var size = rt.sizeDelta;
+		size.y = pteamsDefHeight - 30 * (pteam2d.Length - playPlayerCount);
+		rt.sizeDelta = size;
 	}
 
 	public void ChosePlayerBlue(int pid){

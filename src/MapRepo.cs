@@ -43,7 +43,7 @@ public class MapRepo : MonoBehaviour {
 	public Color stopcol;
 	Text downloadalltext;
 	string downloadallstr;
-	bool dall = false;
+	bool downloadingAll = false;
 	
 	string hashDownload;
 	string urlMap;
@@ -85,7 +85,7 @@ public class MapRepo : MonoBehaviour {
 	
 	void OnDisable() {
 		//cancel download all
-		if(dall)
+		if(downloadingAll)
 			DownloadAll();
 	}
 	
@@ -112,20 +112,20 @@ public class MapRepo : MonoBehaviour {
 			}
 		}
 		
-		if(dall && indownload == null) {
-			bool everdl = false;
+		if(downloadingAll && indownload == null) {
+			bool anyPending = false;
 			foreach(Transform t in content) {
 				if(t.gameObject != loading) {
 					Text st1 = t.Find("status").GetComponent<Text>();
 					if(!st1.gameObject.activeSelf) {
-						everdl = true;
+						anyPending = true;
 						Button mebtn = t.GetComponent<Button>();
 						mebtn.onClick.Invoke();
 						break;
 					}
 				}
 			}
-			if(!everdl) {
+			if(!anyPending) {
 				DownloadAll();
 			}
 		}
@@ -388,10 +388,10 @@ public class MapRepo : MonoBehaviour {
 	}
 	
 	public static void ReadMeta() {
-		string meta = Application.persistentDataPath+"/mapmeta.xml";
-		if(!File.Exists(meta)) return;
+		string metaPath = Application.persistentDataPath+"/mapmeta.xml";
+		if(!File.Exists(metaPath)) return;
 		try {
-		using(XmlReader reader = XmlReader.Create(meta)) {
+		using(XmlReader reader = XmlReader.Create(metaPath)) {
 			while (reader.ReadToFollowing("map")) {
 				string hash = reader.GetAttribute("hash");
 				string creator = reader.GetAttribute("creator");
@@ -415,9 +415,9 @@ public class MapRepo : MonoBehaviour {
 		settings.Indent = true;
 		settings.IndentChars = "\t";
 		settings.NewLineOnAttributes = true;
-		string meta = Application.persistentDataPath+"/mapmeta.xml";
+		string metaPath = Application.persistentDataPath+"/mapmeta.xml";
 		try {
-		using(XmlWriter writer = XmlWriter.Create(meta, settings)) {
+		using(XmlWriter writer = XmlWriter.Create(metaPath, settings)) {
 			writer.WriteStartElement("metadata");
 
 			foreach (var kv in metaData) {
@@ -463,7 +463,7 @@ public class MapRepo : MonoBehaviour {
 		if(!IsPlainFileName(saveAs)) {
 			Debug.Log("Fail "+saveAs);
 			st2.text = "Failed to save map file.";
-			if(dall) DownloadAll();
+			if(downloadingAll) DownloadAll();
 			yield break;
 		}
 		
@@ -480,7 +480,7 @@ public class MapRepo : MonoBehaviour {
 		if(indownload == www) indownload = null;
 		if(failed || !string.IsNullOrEmpty(www.error)) {
 			Debug.Log(www.error);
-			if(dall) DownloadAll();
+			if(downloadingAll) DownloadAll();
 			if(failed)
 				www.Dispose();
 			st2.text = "Failed to download map.";
@@ -491,7 +491,7 @@ public class MapRepo : MonoBehaviour {
 		} catch {
 			Debug.Log("Fail "+saveAs);
 			st2.text = "Failed to save map file.";
-			if(dall) DownloadAll();
+			if(downloadingAll) DownloadAll();
 			yield break;
 		}
 		
@@ -513,12 +513,12 @@ public class MapRepo : MonoBehaviour {
 	
 	public void DownloadAll() {
 		if(!MainMenu.me) return;
-		if(!dall) {
-			dall = true;
+		if(!downloadingAll) {
+			downloadingAll = true;
 			downloadallimg.color = stopcol;
 			downloadalltext.text = "Stop";
 		} else {
-			dall = false;
+			downloadingAll = false;
 			downloadallimg.color = downloadallcol;
 			downloadalltext.text = downloadallstr;
 			if(indownload != null) {
@@ -526,17 +526,17 @@ public class MapRepo : MonoBehaviour {
 				indownload = null;
 			}
 		}
-		bool everdl = false;
+		bool anyPending = false;
 		foreach(Transform t in content) {
 			if(t.gameObject != loading) {
 				Text st1 = t.Find("status").GetComponent<Text>();
 				if(!st1.gameObject.activeSelf) {
-					everdl = true;
+					anyPending = true;
 					break;
 				}
 			}
 		}
-		if(!everdl) {
+		if(!anyPending) {
 			downloadall.SetActive(false);
 		}
 	}
@@ -576,10 +576,10 @@ public class MapRepo : MonoBehaviour {
 	}
 	
 	public static void ReadMRU() {
-		string mru1 = Application.persistentDataPath+"/mru.xml";
-		if(!File.Exists(mru1)) return;
+		string mruPath = Application.persistentDataPath+"/mru.xml";
+		if(!File.Exists(mruPath)) return;
 		try {
-		using(XmlReader reader = XmlReader.Create(mru1)) {
+		using(XmlReader reader = XmlReader.Create(mruPath)) {
 			mru.Clear();
 			while (reader.ReadToFollowing("map")) {
 				mru.Add(reader.GetAttribute("hash"));
@@ -599,9 +599,9 @@ public class MapRepo : MonoBehaviour {
 		settings.Indent = true;
 		settings.IndentChars = "\t";
 		settings.NewLineOnAttributes = true;
-		string mru1 = Application.persistentDataPath+"/mru.xml";
+		string mruPath = Application.persistentDataPath+"/mru.xml";
 		try {
-		using(XmlWriter writer = XmlWriter.Create(mru1, settings)) {
+		using(XmlWriter writer = XmlWriter.Create(mruPath, settings)) {
 			writer.WriteStartElement("mru");
 			
 			foreach (var m in mru) {

@@ -329,11 +329,11 @@ public class MapSaveLoad : MonoBehaviour
 							// Index -1 (written by SaveMap for an unknown prefab) and out-of-range
 							// indices are skipped, so that object is simply missing.
 							if (objInd >= 0 && objInd < EditMode.me.availableObjects.Count) {//prevent -1 from being deleted (used in mp load)
-								GameObject theRealThing = EditMode.me.availableObjects[objInd];
-								GameObject aMapObject = GameObject.Instantiate(theRealThing, pos, Quaternion.identity);
+								GameObject prefab = EditMode.me.availableObjects[objInd];
+								GameObject aMapObject = GameObject.Instantiate(prefab, pos, Quaternion.identity);
 								// Instantiate appends "(Clone)" to names; restoring the prefab
 								// name lets EditMode.getObjectInd find it on the next save.
-								aMapObject.name = theRealThing.name;
+								aMapObject.name = prefab.name;
 							}
 						}
 					}
@@ -367,16 +367,16 @@ public class MapSaveLoad : MonoBehaviour
 							//Read length of paths now. Pathlength of "0" means not a path point!
 							AIOutliner.paths = new int[waypointListCount][];
 							AIOutliner.pathTimes = new float[waypointListCount][];
-							int[] off = new int[waypointListCount];
+							int[] pathLengths = new int[waypointListCount];
 							for (int i = 0; i < waypointListCount; i++) {
-								off[i] = ReadCount(reader, 4);
-								AIOutliner.paths[i] = new int[off[i]];
-								for (int j = 0; j < off[i]; j++)
+								pathLengths[i] = ReadCount(reader, 4);
+								AIOutliner.paths[i] = new int[pathLengths[i]];
+								for (int j = 0; j < pathLengths[i]; j++)
 									AIOutliner.paths[i][j] = reader.ReadInt32();
 							}
 							for (int i = 0; i < waypointListCount; i++) {
-								AIOutliner.pathTimes[i] = new float[off[i]];
-								for (int j = 0; j < off[i]; j++)
+								AIOutliner.pathTimes[i] = new float[pathLengths[i]];
+								for (int j = 0; j < pathLengths[i]; j++)
 									AIOutliner.pathTimes[i][j] = reader.ReadSingle();
 							}
 						}
@@ -492,15 +492,15 @@ public class MapSaveLoad : MonoBehaviour
 						// paths needs one entry per waypoint in waypoint order, because the loader
 						// reads waypoint.Count lists. Times carry no counts, so each pathTimes[i]
 						// must have the same length as paths[i].
-						foreach (var i in AIOutliner.paths) {
-							writer.Write (i.Length); //number of points in each entry's path
-							foreach (var id in i)
+						foreach (var path in AIOutliner.paths) {
+							writer.Write (path.Length); //number of points in each entry's path
+							foreach (var id in path)
 								writer.Write (id);
 						}
 
-						foreach (var i in AIOutliner.pathTimes) {
-							foreach (var id in i)
-								writer.Write (id);
+						foreach (var times in AIOutliner.pathTimes) {
+							foreach (var time in times)
+								writer.Write (time);
 						}
 					}
 			}
@@ -589,7 +589,7 @@ public class MapSaveLoad : MonoBehaviour
 			fullpath = fname;
 		if (!File.Exists(fullpath))
 			return Vector3.zero;
-		Bounds mapBounds = new Bounds(Vector3.zero, Vector3.zero);
+		Bounds bounds = new Bounds(Vector3.zero, Vector3.zero);
 		using(FileStream fstream = new FileStream(fullpath, FileMode.Open, FileAccess.Read)) {
 			using(BinaryReader reader = new BinaryReader (fstream)) {
 				try {
@@ -616,8 +616,8 @@ public class MapSaveLoad : MonoBehaviour
 						// Corners may be stored in either order, so each pair is sorted per axis.
 						Vector3 myMin = Vector3.Min(startPos, endPos);
 						Vector3 myMax = Vector3.Max(startPos, endPos);
-						mapBounds.min = Vector3.Min (mapBounds.min, myMin);
-						mapBounds.max = Vector3.Max (mapBounds.max, myMax);
+						bounds.min = Vector3.Min (bounds.min, myMin);
+						bounds.max = Vector3.Max (bounds.max, myMax);
 					}
 
 
@@ -630,7 +630,7 @@ public class MapSaveLoad : MonoBehaviour
 				}
 			}
 		}
-		return mapBounds.max - mapBounds.min;
+		return bounds.max - bounds.min;
 	}
 	
 	public static string MakeValidFileName(string name) {

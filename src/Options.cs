@@ -359,13 +359,13 @@ public class Options : MonoBehaviour
 
 	public static void SaveConfig()
 	{
-		XmlWriterSettings xw = new XmlWriterSettings();
-		xw.Indent = true;
-		xw.IndentChars = "\t";
-		xw.NewLineOnAttributes = true;
+		XmlWriterSettings settings = new XmlWriterSettings();
+		settings.Indent = true;
+		settings.IndentChars = "\t";
+		settings.NewLineOnAttributes = true;
 		try
 		{
-			using (XmlWriter writer = XmlWriter.Create(Application.persistentDataPath + "/config.xml", xw)) {
+			using (XmlWriter writer = XmlWriter.Create(Application.persistentDataPath + "/config.xml", settings)) {
 				writer.WriteStartElement("options");
 
 				writeBool(writer, "shadows", shadows);

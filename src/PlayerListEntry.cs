@@ -7,7 +7,7 @@ public class PlayerListEntry : MonoBehaviour {
 	[HideInInspector]
 	public Soldier soldier;
 	public int team;
-	RectTransform lit;
+	RectTransform rtr;
 	Text nameText;
 	Text scoreText;
 	public const float moveSpeed = 600;
@@ -19,14 +19,14 @@ public class PlayerListEntry : MonoBehaviour {
 	int prevScore;
 
 	void Awake() {
-		lit = GetComponent<RectTransform>();
+		rtr = GetComponent<RectTransform>();
 		nameText = transform.Find("name").GetComponent<Text>();
 		scoreText = transform.Find("score").GetComponent<Text>();
 	}
 
 	// Use this for initialization
 	void OnEnable () {
-		lit.anchoredPosition = new Vector2(0, ytarget);
+		rtr.anchoredPosition = new Vector2(0, ytarget);
 	}
 	void Start() {
 		if (!soldier.isPlayer) {
@@ -68,10 +68,10 @@ public class PlayerListEntry : MonoBehaviour {
 			}
 			prevScore = soldier.score;
 		}
-		float y = lit.anchoredPosition.y;
+		float y = rtr.anchoredPosition.y;
 		if (y != ytarget) {
 			y = Mathf.MoveTowards(y, ytarget, moveSpeed * Time.deltaTime);
-			lit.anchoredPosition = new Vector2 (0, y);
+			rtr.anchoredPosition = new Vector2 (0, y);
 		}
 	}
 }

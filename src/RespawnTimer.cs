@@ -25,10 +25,10 @@ public class RespawnTimer : MonoBehaviour {
 			sold = Soldier.localPlayer[playerInd];
 		}
 
-		bool sh = sold && sold.deadState && sold.death.respawn > 0 &&
+		bool showCountdown = sold && sold.deadState && sold.death.respawn > 0 &&
 			sold.death.respawn < showBelow;
-		text.enabled = sh || (linger > 0);
-		if (sh) {
+		text.enabled = showCountdown || (linger > 0);
+		if (showCountdown) {
 			text.text = Mathf.CeilToInt(sold.death.respawn).ToString();
 			text.color = textCol;
 			linger = lingerReady;

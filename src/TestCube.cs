@@ -9,12 +9,12 @@ public class TestCube : MonoBehaviour {
 	public int tri;
 	void Start() {
 		var m = GetComponent<MeshFilter>().mesh;
-		var tri3 = new List<int>(m.triangles);
+		var triangles = new List<int>(m.triangles);
 		for (int i = 0; i < 3; i++) {
-			tri3.RemoveAt(tri*3);
+			triangles.RemoveAt(tri*3);
 		}
 
-		m.triangles = tri3.ToArray();
+		m.triangles = triangles.ToArray();
 		transform.position += 2*tri*Vector3.right;
 		name = "cube"+tri;
 	}
