@@ -430,8 +430,7 @@ public class AIController : MonoBehaviour {
 
     private void OnDrawGizmosSelected()
     {
-        Color newcol = new Color(0.25f, 1, 0.25f);
-        Gizmos.color = newcol;
+        Gizmos.color = new Color(0.25f, 1, 0.25f);
 
         if (curWaypoint >= 0 && follow.Count > 0)
         {

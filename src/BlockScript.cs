@@ -305,8 +305,7 @@ public class Block : MonoBehaviour
     void DeleteSides(List<int> todel)
     {
         Mesh mesh = GetComponent<MeshFilter>().mesh;
-        int[] oldtri = mesh.triangles;
-        List<int> triangles = new List<int>(oldtri);
+        List<int> triangles = new List<int>(mesh.triangles);
         for (int i = 11; i >= 0; i--)
         {
             if (todel.Contains(i))

@@ -159,8 +159,7 @@ public class EditHistory : MonoBehaviour
 				
 				foreach (MapObject mobj in MapObject.list)
 				{
-					Vector3 v1 = mobj.transform.position;
-					if (v1 == act.pStart && mobj.name.Equals(goname))
+					if (mobj.transform.position == act.pStart && mobj.name.Equals(goname))
 					{
 						Destroy(mobj.gameObject);
 						notFound = false;
@@ -318,8 +317,7 @@ public class EditHistory : MonoBehaviour
 				
 				foreach (MapObject mobj in MapObject.list)
 				{
-					Vector3 v1 = mobj.transform.position;
-					if (v1 == act.pStart && mobj.name.Equals(goname))
+					if (mobj.transform.position == act.pStart && mobj.name.Equals(goname))
 					{
 						Destroy(mobj.gameObject);
 						notFound = false;
@@ -408,9 +406,7 @@ public class EditHistory : MonoBehaviour
 		if (!recording)
 			return;
 		
-		EditAction act = new EditAction(type, start, end);
-		
-		startedStep.actionList.Add(act);
+		startedStep.actionList.Add(new EditAction(type, start, end));
 	}
 	
 	public static void StepAddAction(EditAction.ActionType type, Vector3 start, int kind)
@@ -418,8 +414,6 @@ public class EditHistory : MonoBehaviour
 		if (!recording)
 			return;
 		
-		EditAction act = new EditAction(type, start, kind);
-		
-		startedStep.actionList.Add(act);
+		startedStep.actionList.Add(new EditAction(type, start, kind));
 	}
 }

@@ -286,8 +286,7 @@ public class Gun : MonoBehaviour{
 					Rigidbody rb = go.GetComponent<Rigidbody>();
 					rb.AddForceAtPosition(sForce, rb.transform.position+1f*Random.onUnitSphere, ForceMode.Impulse);	// A BIT of random torque
 					if(Options.shells == 1){
-						MeshRenderer shellMR = go.GetComponent<MeshRenderer>();
-						shellMR.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
+						go.GetComponent<MeshRenderer>().shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
 					}
 				}
 			}

@@ -163,8 +163,7 @@ public class GunHolder : MonoBehaviour{
 		}
 
 		inventory.Add(newGo);
-		IComparer<GameObject> comparer = new Reorder();
-		inventory.Sort(comparer);
+		inventory.Sort(new Reorder());
 
 		if(switchGun){
 			invCurrent = inventory.IndexOf(newGo);

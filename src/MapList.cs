@@ -107,8 +107,7 @@ public class MapList : MonoBehaviour {
                 height += Mathf.Abs(rt.sizeDelta.y);
                 Text txt = go.transform.GetChild(0).GetComponent<Text>();
                 txt.text = fname;
-                Button bg = go.GetComponent<Button>();
-                bg.onClick.AddListener(delegate { choseMap(txt.text); });
+                go.GetComponent<Button>().onClick.AddListener(delegate { choseMap(txt.text); });
             }
         }
         recttr.sizeDelta = new Vector2(recttr.sizeDelta.x, Mathf.Max(height, defHeight));

@@ -119,8 +119,7 @@ public class MapRepo : MonoBehaviour {
 					Text st1 = t.Find("status").GetComponent<Text>();
 					if(!st1.gameObject.activeSelf) {
 						anyPending = true;
-						Button mebtn = t.GetComponent<Button>();
-						mebtn.onClick.Invoke();
+						t.GetComponent<Button>().onClick.Invoke();
 						break;
 					}
 				}
@@ -760,8 +759,7 @@ public class MapRepo : MonoBehaviour {
 	}
 	
 	public static string GetFilesize(string filename) {
-		FileInfo fi = new FileInfo(filename);
-		return GetFilesizeFromNumber(fi.Length);
+		return GetFilesizeFromNumber(new FileInfo(filename).Length);
 	}
 	
 	public static string GetFilesizeFromNumber(long len) {

@@ -220,8 +220,7 @@ public class Pickup : MonoBehaviour {
 	}
 	void OnDrawGizmosSelected()
 	{
-		Color c = new Color(0.25f, 1, 0.25f);
-		Gizmos.color = c;
+		Gizmos.color = new Color(0.25f, 1, 0.25f);
 		if (waypoint >= 0) {
 			Vector3 wayPos = AIOutliner.waypoint[waypoint];
 			Gizmos.DrawCube(wayPos, Vector3.one * 4);

@@ -38,8 +38,7 @@ public class PlayerList : MonoBehaviour {
 			if (s.team == team && !listed.ContainsKey(s)) {
 				GameObject newItem = Instantiate(listItemPrefab, transform.position, Quaternion.identity);
 				newItem.transform.SetParent(transform, false);
-				RectTransform nwpos = newItem.GetComponent<RectTransform>();
-				nwpos.anchoredPosition = new Vector2(0, -listItemHeight * listed.Count);
+				newItem.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -listItemHeight * listed.Count);
 				PlayerListEntry ple = newItem.GetComponent<PlayerListEntry>();
 				ple.soldier = s; ple.team = team; ple.plist = this;
 				listed.Add(s, ple);

@@ -81,8 +81,7 @@ public class Rocket : MonoBehaviour {
 				cc.enabled = true;
 			}
 		}
-		CapsuleCollider soldCc = soldier.body.GetComponent<CapsuleCollider>();
-		soldCc.enabled = false;
+		soldier.body.GetComponent<CapsuleCollider>().enabled = false;
 
 		RaycastHit rh;
 		float speedfc = speed * Time.deltaTime;
@@ -100,8 +99,7 @@ public class Rocket : MonoBehaviour {
 	public void Explode() {
 		Globals.Explosion(transform.position,
 			damage, range, soldier, Soldier.hitType.EXPLOSION);
-		MeshRenderer mr = GetComponent<MeshRenderer>();
-		mr.enabled = false;
+		GetComponent<MeshRenderer>().enabled = false;
 		flying = false;
 		blown = true;
 		if (smoke) {

@@ -51,8 +51,7 @@ public class SoldierHead : MonoBehaviour {
 		if (!rigid) {return;}
 		
 		GameObject newHead = Instantiate(Globals.me.defaultHead, transform.position, transform.rotation, transform.parent);
-		var sh = newHead.GetComponent<SoldierHead>();
-		sh.inPlace = false;
+		newHead.GetComponent<SoldierHead>().inPlace = false;
 		newHead.GetComponent<Collider>().enabled = true;
 		
 		var newRigid = newHead.gameObject.GetComponent<Rigidbody>();

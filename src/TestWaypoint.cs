@@ -6,8 +6,7 @@ using UnityEngine;
 public class TestWaypoint : MonoBehaviour {
 	public int[] dest;
 	void OnDrawGizmosSelected () {
-		Color col = Color.green;
-		Gizmos.color = col;
+		Gizmos.color = Color.green;
 		for (int i = 0; i < dest.Length; i++) {
 			Gizmos.DrawLine( transform.position, AIOutliner.waypoint[ dest[i] ] );
 		}

@@ -31,8 +31,7 @@ public class TitleDisplay : MonoBehaviour {
 		camtr = Camera.main.transform;
 		// Without a map asset no flags are set, so Update goes straight to the camera orbit.
 		if (!loadOnStart) { return; }
-		MemoryStream mstr = new MemoryStream(loadOnStart.bytes);
-		MapSaveLoad.LoadMapStream(mstr, false);
+		MapSaveLoad.LoadMapStream(new MemoryStream(loadOnStart.bytes), false);
 		baseTime = Time.time;
 		loadOnStart = null;
 		canStart = true;
@@ -53,8 +52,7 @@ public class TitleDisplay : MonoBehaviour {
 				s.isPlayer = false;
 				s.team = 0;
 				dead.Add(s);
-				SoldierDeath sd = s.death;
-				sd.beginAsGhost = false;
+				s.death.beginAsGhost = false;
 			}
 			
 			Globals.curGameMode = 0;
