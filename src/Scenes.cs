@@ -1,5 +1,5 @@
 /*
- * The start: builds the scenes Loading, title and play in code, as Unity's scene files would, with
+ * Builds the scenes Loading, title and play in code, as Unity's scene files would, with
  * the objects, children, components, field links and UI listeners that the scripts look up or bind,
  * the prefabs they instantiate, and blank placeholder art. Also the project settings: layer names,
  * tags and the input settings. The parts of the game world are built in the other Scenes*.cs files.
@@ -14,7 +14,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
 public static partial class Scenes {
-	/// <summary>A map file name from the command line: the start opens the editor with it.</summary>
+	/// <summary>A map file name from the command line: the editor opens with it at the start.</summary>
 	public static string commandLineMap;
 
 	// Placeholder art, made once.

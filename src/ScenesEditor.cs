@@ -1,5 +1,5 @@
 /*
- * The start, part: The map editor: MapEditor with EditMode and its toolbox, the block prefab, the map objects (spawn points, pickups), Clipboard, EditHistory, MapGizmo.
+ * Scene building, part of Scenes.cs: the map editor: MapEditor with EditMode and its toolbox, the block prefab, the map objects (spawn points, pickups), Clipboard, EditHistory, MapGizmo.
  */
 using System;
 using System.Collections.Generic;

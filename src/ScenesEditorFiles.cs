@@ -1,5 +1,5 @@
 /*
- * The start, part: The editor's files and AI: MapSaveLoad with its dialogs and MapList, MapPublish, AIOutliner with its dialog, waypoint and path tester, AITestDialog.
+ * Scene building, part of Scenes.cs: the editor's files and AI: MapSaveLoad with its dialogs and MapList, MapPublish, AIOutliner with its dialog, waypoint and path tester, AITestDialog.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -109,8 +109,8 @@ public static partial class Scenes {
 		aiTestDialog = test;
 
 		// the editor's file menu
-		GameObject bar2 = UI("FileMenu", ui, Vector2.one, Vector2.one, new Vector2(-450, -20), new Vector2(900, 40), typeof(Image));
-		bar2.GetComponent<Image>().sprite = blankSprite;
+		GameObject fileMenu = UI("FileMenu", ui, Vector2.one, Vector2.one, new Vector2(-450, -20), new Vector2(900, 40), typeof(Image));
+		fileMenu.GetComponent<Image>().sprite = blankSprite;
 		(string, string, UnityAction)[] entries = {
 			("New3D", "New 3D", () => msl.showDialog(2)), ("New2D", "New 2D", () => msl.showDialog(-2)),
 			("Open", "Open", () => msl.showDialog(0)), ("Save", "Save", () => msl.showDialog(1)),
@@ -118,13 +118,13 @@ public static partial class Scenes {
 			("Waypoints", "Waypoints", wdBox.OpenMe), ("Test", "Test AI", () => test.OpenMe(0)),
 			("TestTeams", "Test Teams", () => test.OpenMe(1)),
 		};
-		for (int i = 0; i < entries.Length; i++) Btn(entries[i].Item1, bar2.transform, entries[i].Item2, entries[i].Item3, -400 + 100 * i, 0, 96);
-		loaderDialog.toDisable = new[] { wd, bar2 };
+		for (int i = 0; i < entries.Length; i++) Btn(entries[i].Item1, fileMenu.transform, entries[i].Item2, entries[i].Item3, -400 + 100 * i, 0, 96);
+		loaderDialog.toDisable = new[] { wd, fileMenu };
 
 		if (mapEditor) {
 			mapEditor.aiTestDialog = td;
 			var menus = new List<RectTransform>(mapEditor.menusToRespect ?? new RectTransform[0]);
-			menus.Add((RectTransform)bar2.transform);
+			menus.Add((RectTransform)fileMenu.transform);
 			mapEditor.menusToRespect = menus.ToArray();
 		}
 	}

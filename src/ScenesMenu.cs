@@ -1,5 +1,5 @@
 /*
- * The start, part: The Loading scene (Loading, Music) and the title menu: MainMenu with its panels and fields, TipCycler, TitleDisplay with the title map, the MapRepo prefab.
+ * Scene building, part of Scenes.cs: the Loading scene (Loading, Music) and the title menu: MainMenu with its panels and fields, TipCycler, TitleDisplay with the title map, the MapRepo prefab.
  */
 using System.IO;
 using UnityEngine;
@@ -154,7 +154,7 @@ public static partial class Scenes {
 	}
 
 	// The map repository window, instantiated by MainMenu.OpenMapRepo. Its buttons call the live
-	// window (MapRepo.me): the stand-in's Instantiate does not re-point listeners at the copy.
+	// window (MapRepo.me): Instantiate re-points a component's method listeners at the copy, not lambdas.
 	static GameObject MapRepoPrefab() {
 		GameObject go = UI("MapRepo", prefabs, Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
 		MapRepo repo = go.AddComponent<MapRepo>();

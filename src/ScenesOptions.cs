@@ -1,5 +1,5 @@
 /*
- * The start, part: The Options dialog and the gamepad configuration (JoypadConfig), in both scenes.
+ * Scene building, part of Scenes.cs: the Options dialog and the gamepad configuration (JoypadConfig), in both scenes.
  */
 using UnityEngine;
 using UnityEngine.Events;

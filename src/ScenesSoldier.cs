@@ -1,5 +1,5 @@
 /*
- * The start, part: the soldier prefab (Globals.defaultSoldier) with its head and jetpack, and the
+ * Scene building, part of Scenes.cs: the soldier prefab (Globals.defaultSoldier) with its head and jetpack, and the
  * player's soldier of the play scene.
  */
 using UnityEngine;

@@ -1,5 +1,5 @@
 /*
- * The start, part: the game world's core: Globals with its prefabs (guns, sound sources, bullet
+ * Scene building, part of Scenes.cs: the game world's core: Globals with its prefabs (guns, sound sources, bullet
  * hole, trail and shell, particles), the sun and Batcher.
  */
 using UnityEngine;

@@ -322,8 +322,8 @@ namespace UnityEngine {
 					}
 				}
 				if (hitE.collider == null) { moved += disp; disp = Vector3.zero; break; }
-				float go = Mathf.Min(len, Mathf.Max(0, best - Skin));
-				moved += dir * go;
+				float advance = Mathf.Min(len, Mathf.Max(0, best - Skin));
+				moved += dir * advance;
 				if (!touched.Contains(hitE.collider)) {
 					touched.Add(hitE.collider);
 					if (!contacts.Contains(hitE.collider)) {
@@ -339,7 +339,7 @@ namespace UnityEngine {
 					v -= vtm <= stop ? vt : vt * (stop / vtm);
 					w *= 0.9f;
 				}
-				disp = dir * (len - go);
+				disp = dir * (len - advance);
 				float dn = Vector3.Dot(disp, n);
 				if (dn < 0) disp -= n * dn;
 				disp = Freeze(disp, 2);
